@@ -1,0 +1,69 @@
+using Rennonex.Common;
+using Rennonex.Debug;
+using System;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+
+namespace Rennonex.Downloader.Providers
+{
+    /// <summary>
+    /// The URL or URL array passed to ReceiveMediaInfo becomes the worker's argument.
+    /// </summary>
+    public abstract class DownloadProvider : BackgroundWorker
+    {
+        public abstract string VideoUrlPattern { get; }
+        public abstract string PlaylistUrlPattern { get; }
+        public event EventHandler<PlaylistInfo> PreviewPlaylistInfo;
+        protected VideoOrPlaylist? VideoOrPlaylistPreference;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected void RaisePreviewPlaylistInfoEvent(PlaylistInfo playlistInfo)
+        {
+            PreviewPlaylistInfo?.Invoke(this, playlistInfo);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected DownloadProvider()
+        {
+            // Without these, CancelAsync and ReportProgress throw InvalidOperationException.
+            WorkerSupportsCancellation = true;
+            WorkerReportsProgress = true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ReceiveMediaInfo(string url, VideoOrPlaylist? videoOrPlaylistPreference)
+        {
+            Log.Info("ReceiveMediaInfo received. URL=" + url + (videoOrPlaylistPreference != null ? $", formatPreferences={videoOrPlaylistPreference}" : string.Empty));
+            // Set before RunWorkerAsync so the worker reads this call's preference. RunWorkerAsync
+            // throws if the worker is still busy.
+            VideoOrPlaylistPreference = videoOrPlaylistPreference;
+            RunWorkerAsync(url);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ReceiveMediaInfo(string[] urls)
+        {
+            RunWorkerAsync(urls);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected virtual string GetMediaTitle(string pageData)
+        {
+            // Null or empty page data both throw.
+            if (string.IsNullOrEmpty(pageData))
+                throw new ArgumentNullException("pageData");
+
+            var title = pageData.JustAfter("<title>", "</title>");
+
+            return title;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public string UnescapeHtmlEntities(string givenString)
+        {
+            if (string.IsNullOrEmpty(givenString))
+                return string.Empty;
+            return givenString.Replace("\\x", "%").Replace("\\u", "%u");
+        }
+    }
+}

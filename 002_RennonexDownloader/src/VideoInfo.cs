@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+
+namespace Rennonex.Downloader
+{
+	public class VideoInfo : MediaInfo
+	{
+		private List<Subtitle> subtitles;
+
+		/// <summary>
+		/// Fixed to Video, so any code that branches on MediaType treats every instance as a video.
+		/// </summary>
+		public override MediaType MediaType => MediaType.Video;
+
+		public List<Subtitle> Subtitles
+		{
+			get
+			{
+				return subtitles;
+			}
+			set
+			{
+				subtitles = value;
+			}
+		}
+
+		public override string ToString()
+		{
+			// Returns the inherited Title unchanged, which may be null.
+			return base.Title;
+		}
+	}
+}
