@@ -64,7 +64,7 @@ namespace Rennonex.Common {
             // Headers.Add does not replace: a custom Accept-Language in headers is added again as
             // a second value rather than replacing this one.
             request.Headers.Add("Accept-Language", AcceptLanguage);
-            request.Headers.Add("Referer", "https://youtube.com/");
+            request.Referer = "https://youtube.com/";
             request.Headers.Add("Origin", "https://youtube.com");
 
             if (headers != null) {

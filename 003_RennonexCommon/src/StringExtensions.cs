@@ -201,7 +201,7 @@ namespace Rennonex.Common
 
 		public static string GetNameWithoutIndex(this string givenName)
 		{
-			return Regex.Replace(givenName, "(.+)(\\(.+\\))$", string.Empty);
+			return Regex.Replace(givenName, "(.+)(\\(.+\\))$", "$1");
 		}
 
 		public static string ToBase64(this string plainText)

@@ -118,7 +118,7 @@ namespace Rennonex.Common.Reporting.Freshdesk
     /// <param name="message">message to print out</param>
     public void Info(string message, Exception exception = null)
     {
-      if (!HasLogLevel(LogLevel.Info))
+      if (!HasLogLevel(LogLevel.Information))
       {
         return;
       }

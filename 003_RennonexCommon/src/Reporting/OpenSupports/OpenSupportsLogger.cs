@@ -29,6 +29,12 @@ namespace Rennonex.Common.Reporting.OpenSupports
         /// Gets or sets the current instance.
         /// </summary>
         public static OpenSupportsLogger Instance { get; set; }
+
+        public OpenSupportsLogger(string appVersion)
+        {
+            _openSupports = new OpenSupportsClient();
+            _appVersion = appVersion;
+        }
         
         /// <summary>
         /// Gets or sets the attachment.
@@ -173,8 +179,7 @@ namespace Rennonex.Common.Reporting.OpenSupports
         public void Fatal(string message, Exception exception = null)
         {
             OpenSupportsTicket ticket;
-            // Fatal is governed by the Critical flag.
-            if (!HasLogLevel(LogLevel.Critical))
+            if (!HasLogLevel(LogLevel.Fatal))
                 return;
 
             ticket = CreateTicket(message, exception);
@@ -189,7 +194,7 @@ namespace Rennonex.Common.Reporting.OpenSupports
         public void Fatal(Exception exception)
         {
             OpenSupportsTicket ticket;
-            if (!HasLogLevel(LogLevel.Critical))
+            if (!HasLogLevel(LogLevel.Fatal))
                 return;
 
             ticket = CreateTicket(exception);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Rennonex.Common.Reporting.Common;
 
 namespace Rennonex.Common.Reporting.OpenSupports
 {

@@ -12,6 +12,13 @@ namespace Rennonex.Common.Reporting.UVDesk
         /// </summary>
         public const int AttachmentSizeThreshold = 1000000;
 
+        public UvDeskAttachment(string name, string mimeType, byte[] content)
+        {
+            Name = name;
+            MimeType = mimeType;
+            Content = content;
+        }
+
         /// <summary>
         /// The byte content sent with the ticket. SendException caps it at AttachmentSizeThreshold.
         /// </summary>

@@ -111,7 +111,7 @@ namespace Rennonex.Common.Reporting.UVDesk
         /// <param name="exception"></param>
         public void Info(string message, Exception exception = null)
         {
-            if (HasLogLevel(LogLevel.Info))
+            if (HasLogLevel(LogLevel.Information))
             {
                 var ticket = CreateTicket(message, exception);
                 ticket.Type = UvDeskTicketTypes.AutomatedBugReport;
