@@ -15,6 +15,16 @@ namespace Rennonex.Downloader
     public IMediaLink[] Links;
     public string Description;
     public List<Thumbnail> Thumbnails;
+    public MediaInfo()
+    {
+      Thumbnails = new List<Thumbnail>();
+    }
+
+    public MediaInfo(bool fromWebSide) : this()
+    {
+      FromWebSide = fromWebSide;
+    }
+
     public virtual MediaType MediaType
     {
       get

@@ -45,6 +45,10 @@ public partial class ProviderException : ApplicationException
         _dictionary = new(1);
     }
 
+    public ProviderException(string message, string siteUrl) : this(message, siteUrl, null)
+    {
+    }
+
     public ProviderException(string message, string siteUrl, MediaInfo mediaInfo) : base(message)
     {
         _dictionary = new(1);

@@ -10,6 +10,13 @@ namespace Rennonex.Downloader
 
 		public int Height;
 
+		public Thumbnail(string url, int width, int height)
+		{
+			Url = url;
+			Width = width;
+			Height = height;
+		}
+
 		public override string ToString()
 		{
 			// The format text is looked up by id at run time, so the order of Width then Height

@@ -11,6 +11,15 @@ namespace Rennonex.Downloader
 		/// </summary>
 		public override MediaType MediaType => MediaType.Video;
 
+		public VideoInfo() : this(false)
+		{
+		}
+
+		public VideoInfo(bool fromWebSide) : base(fromWebSide)
+		{
+			subtitles = new List<Subtitle>();
+		}
+
 		public List<Subtitle> Subtitles
 		{
 			get

@@ -14,7 +14,7 @@ namespace Rennonex.Downloader.Providers
         public abstract string VideoUrlPattern { get; }
         public abstract string PlaylistUrlPattern { get; }
         public event EventHandler<PlaylistInfo> PreviewPlaylistInfo;
-        protected VideoOrPlaylist? VideoOrPlaylistPreference;
+        protected VideoOrPlaylistChoice? VideoOrPlaylistPreference;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void RaisePreviewPlaylistInfoEvent(PlaylistInfo playlistInfo)
@@ -31,7 +31,7 @@ namespace Rennonex.Downloader.Providers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void ReceiveMediaInfo(string url, VideoOrPlaylist? videoOrPlaylistPreference)
+        public void ReceiveMediaInfo(string url, VideoOrPlaylistChoice? videoOrPlaylistPreference)
         {
             Log.Info("ReceiveMediaInfo received. URL=" + url + (videoOrPlaylistPreference != null ? $", formatPreferences={videoOrPlaylistPreference}" : string.Empty));
             // Set before RunWorkerAsync so the worker reads this call's preference. RunWorkerAsync

@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using Newtonsoft.Json.Linq;
 using Rennonex.Common;
+using Rennonex.Downloader.SereneUtils;
 
 namespace Rennonex.Downloader.Providers
 {

@@ -8,7 +8,7 @@ namespace Rennonex.Downloader.Providers
 	using System.Xml.Linq;
 	using Common;
 	using Debug;
-	using Models;
+	using SereneUtils;
 
 	public partial class YouTubeDownloadProvider : DownloadProvider
 	{
@@ -43,7 +43,7 @@ namespace Rennonex.Downloader.Providers
 
                     // When no expire segment is present, this is an empty string and is passed on
                     // as is.
-                    string expireUnix = Regex.Match(url, "expire=([\\d]+)", RegexOptions.Singleline).Groups[1].Value;
+                    string expireUnix = Regex.Match(url, "expire/([\\d]+)", RegexOptions.Singleline).Groups[1].Value;
 
                     if (!url.Contains("ratebypass"))
                     {
@@ -109,7 +109,7 @@ namespace Rennonex.Downloader.Providers
                 }
             }
 
-
+            SetDashAudioLinks(links);
 			return links;
 		}
 
@@ -207,14 +207,14 @@ namespace Rennonex.Downloader.Providers
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private string GetYouTubeVideoIdFromVideoLink(string url)
 		{
-			var htmlString = Rennonex.Common.HttpClientEx.GetString(url, CommonUserAgentOtherWeb);
+			var htmlString = Rennonex.Common.HttpClientEx.GetString(url, "GET", null, new Dictionary<string, string> { { "User-Agent", CommonUserAgentOtherWeb } });
 			return htmlString.SubstringBetween("player_response=", "\"");
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private string GetYouTubeVideoIdFromSafeShare(string url)
 		{
-			var htmlString = Rennonex.Common.HttpClientEx.GetString(url, CommonUserAgentOtherWeb);
+			var htmlString = Rennonex.Common.HttpClientEx.GetString(url, "GET", null, new Dictionary<string, string> { { "User-Agent", CommonUserAgentOtherWeb } });
 			return htmlString.JustAfter("<iframe src=\"https://www.youtube.com/embed/", "?rel=");
 		}
 

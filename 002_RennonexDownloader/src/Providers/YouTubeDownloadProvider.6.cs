@@ -8,14 +8,12 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using Rennonex.Downloader.Tasks;
 using Rennonex.Downloader.Utils;
-using VideoLibrary;
-using VideoLibrary.Exceptions;
 
 namespace Rennonex.Downloader.Providers
 {
     public partial class YouTubeDownloadProvider : DownloadProvider
     {
-        private sealed partial class aj
+        private sealed partial class PlaylistLoadState
         {
             /// <summary>
             /// Collects a loaded video and reports the overall progress.
@@ -40,12 +38,12 @@ namespace Rennonex.Downloader.Providers
                 // 100 when some items fail.
                 int completed = this.countdownEvent.InitialCount - this.countdownEvent.CurrentCount;
 
-                if (this.fy.IsBusy)
+                if (this.provider.IsBusy)
                 {
                     try
                     {
                         // Percentage of loads finished, e.g. 3 of 12 gives 3 / 0.12 = 25.
-                        this.fy.ReportProgress((int)(completed / (this.countdownEvent.InitialCount / 100f)));
+                        this.provider.ReportProgress((int)(completed / (this.countdownEvent.InitialCount / 100f)));
                     }
                     catch
                     {
@@ -58,7 +56,7 @@ namespace Rennonex.Downloader.Providers
             }
         }
 
-        private sealed class PlaylistLoadState
+        private sealed partial class PlaylistLoadState
         {
             public ConcurrentBag<VideoInfo> playlistItems;
             public PlaylistInfo playlistInfo;

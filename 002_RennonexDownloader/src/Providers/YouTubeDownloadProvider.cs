@@ -30,7 +30,7 @@ namespace Rennonex.Downloader.Providers
 
         public override string PlaylistUrlPattern
         {
-            get { return @"youtu(\.be/|be\.com/.+list=)"; }
+            get { return @"youtu(?:\.be/|be\.com/).+list=([\w-]+)"; }
         }
 
         protected override string GetMediaTitle(string pageData)
@@ -77,7 +77,7 @@ namespace Rennonex.Downloader.Providers
                 // as a playlist.
                 e.Result = url.Contains("list=") && this.VideoOrPlaylistPreference.HasValue && this.VideoOrPlaylistPreference.Value == VideoOrPlaylistChoice.Video
                                ? this.HandleSingleVideo(url)
-                               : this.HandlePlaylist("PL" + playlistMatch.Groups[1].Value, playlistMatch.Groups[1].Value);
+                               : this.HandlePlaylist(url, playlistMatch.Groups[1].Value);
             }
             catch (OperationCanceledException)
             {
@@ -283,7 +283,7 @@ namespace Rennonex.Downloader.Providers
                     // Links from adaptiveFormats are flagged as adaptive on both the link and its
                     // Itag. This separates them from the muxed streams in "formats".
                     if (link.HasItag)
-                        link.Itag.IsAdaptive = true;
+                        Itags[link.Itag].IsAdaptive = true;
 
                     link.IsFromAdaptiveMap = true;
                     links.Add(link);

@@ -1,5 +1,4 @@
 using System;
-using VideoLibrary;
 
 namespace Rennonex.Downloader.Tasks
 {
@@ -8,6 +7,10 @@ namespace Rennonex.Downloader.Tasks
     /// </summary>
     public class DownloadTaskObject : IDownloadTaskObject
     {
+        protected const string c_TaskType = "Type";
+        protected const string c_FileName = "FileName";
+        protected const string c_BytesRange = "BytesRange";
+
         /// <summary>
         /// The name of the file.
         /// </summary>
@@ -40,6 +43,11 @@ namespace Rennonex.Downloader.Tasks
         /// Download state.
         /// </summary>
         public DownloadState DownloadState { get; private set; }
+
+        public DownloadFinishedEventArgs(DownloadState downloadState)
+        {
+            this.DownloadState = downloadState;
+        }
     }
 
     /// <summary>
@@ -66,6 +74,11 @@ namespace Rennonex.Downloader.Tasks
             // Null is allowed when the error has no exception behind it, so handlers must check
             // Exception before using it.
             this.Exception = exception;
+        }
+
+        public DownloadErrorEventArgs(DownloadError downloadError, Exception exception) : this(exception)
+        {
+            this.DownloadError = downloadError;
         }
     }
 }

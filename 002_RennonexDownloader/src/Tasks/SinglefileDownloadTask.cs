@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using Newtonsoft.Json;
 using Rennonex.Downloader.Core;
+using ResourceLocation = Rennonex.Downloader.Core.ResourceLocation;
 
 namespace Rennonex.Downloader.Tasks
 {
@@ -129,6 +130,15 @@ namespace Rennonex.Downloader.Tasks
 			protected set
 			{
 			}
+		}
+
+		public SinglefileDownloadTask(IDownloadTaskObject downloadTaskObject)
+		{
+			_downloadTaskObject = (SinglefileDownloadTaskObject)downloadTaskObject;
+			base.Link = _downloadTaskObject.MediaLink;
+			base.FileName = _downloadTaskObject.FileName;
+			_timer = new Timer(Callback, this, -1, -1);
+			_waitHandle = new ManualResetEvent(true);
 		}
 
 		private static string GetString(int id)
@@ -395,8 +405,9 @@ namespace Rennonex.Downloader.Tasks
 			_downloader.Start();
 			// Blocks the worker thread until the state handler sets the handle on Paused, Ended,
 			// EndedWithError or Canceled. Only then does OnRunWorkerCompleted run, so a pause also
-			// completes the worker.
+			// completes the worker; it does so as a cancelled run, which keeps Progress.
 			WaitHandle.WaitOne();
+			e.Cancel = _downloader.State != DownloaderState.Ended;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -445,7 +456,7 @@ namespace Rennonex.Downloader.Tasks
 			case DownloaderState.Canceled:
 				WaitHandle.Set();
 				_timer.Change(-1, -1);
-				NotifyDownloadStateChanged(DownloadState.Canceled);
+				NotifyDownloadStateChanged(DownloadState.Cancelled);
 				break;
 			}
 		}

@@ -12,6 +12,12 @@ namespace Rennonex.Downloader.Tasks
 
         public SinglefileDownloadTaskObject() : base() { }
 
+        public SinglefileDownloadTaskObject(MediaLink mediaLink, string fileName, long bytesRange) : base(fileName)
+        {
+            MediaLink = mediaLink;
+            BytesRange = bytesRange;
+        }
+
         public void ReadJson(JsonTextReader jsonTextReader)
         {
             while (jsonTextReader.Read())
