@@ -25,7 +25,7 @@ namespace Rennonex
     /// <summary>
     /// Represents a single file that can be downloaded and optionally converted.
     /// </summary>
-    public class ActualDownloadItem : DownloadItem
+    public partial class ActualDownloadItem : DownloadItem
     {
         /// <summary>
         /// Shared by all items, so the ad appears at most once per process.
@@ -318,7 +318,7 @@ namespace Rennonex
 
             // A finished item whose output was removed from disk shows as missing rather than
             // completed.
-            if (state == Downloader.DownloadState.Finished)
+            if (state == Downloader.DownloadState.Completed)
                 return FileExists ? Strings.Completed : Strings.FileMissingOnComputer;
 
             if (state != Downloader.DownloadState.Error)
@@ -414,7 +414,7 @@ namespace Rennonex
             else
             {
                 Progress = 100;
-                State = Downloader.DownloadState.Finished;
+                State = Downloader.DownloadState.Completed;
                 TimeStamp = DateTime.Now;
                 Size = new FileInfo(FileName).Length;
 
@@ -512,7 +512,7 @@ namespace Rennonex
             switch (State)
             {
                 case Downloader.DownloadState.Error:
-                case Downloader.DownloadState.Finished:
+                case Downloader.DownloadState.Completed:
                 case Downloader.DownloadState.Paused:
                 case Downloader.DownloadState.Queued:
                     // Network monitoring is stopped only when no top-level download is still
@@ -582,7 +582,7 @@ namespace Rennonex
                 // and the item is marked finished.
                 if (profile == null)
                 {
-                    State = Downloader.DownloadState.Finished;
+                    State = Downloader.DownloadState.Completed;
 
                     if (ConversionProfile.DeleteInputFile)
                         FileSystemUtil.SafeDeleteFile(ConversionProfile.InputFileName, 0);

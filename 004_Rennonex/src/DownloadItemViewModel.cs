@@ -97,7 +97,7 @@ namespace Rennonex
         {
             foreach (var download in Downloads)
             {
-                if (download.State == DownloadState.InProgess)
+                if (download.State == DownloadState.Downloading)
                 {
                     // Raising these change notifications makes the list view redraw live figures
                     // that change without events of their own.
@@ -109,7 +109,7 @@ namespace Rennonex
 
             try
             {
-                var activeDownloads = Downloads.Where(d => d.State == DownloadState.InProgess).ToList();
+                var activeDownloads = Downloads.Where(d => d.State == DownloadState.Downloading).ToList();
 
                 if (activeDownloads.Count > 0)
                 {
@@ -196,8 +196,8 @@ namespace Rennonex
 
             // Files are cleaned up only for these states. Any other state stops here after the
             // item has left the list.
-            if (downloadItem.State != DownloadState.InProgess && downloadItem.State != DownloadState.Error
-                && downloadItem.State != DownloadState.Paused && downloadItem.State != DownloadState.Finished)
+            if (downloadItem.State != DownloadState.Downloading && downloadItem.State != DownloadState.Error
+                && downloadItem.State != DownloadState.Paused && downloadItem.State != DownloadState.Completed)
             {
                 return; 
             }
@@ -429,7 +429,7 @@ namespace Rennonex
         {
             get => true;
             // This object is always saved, and the flag cannot be changed.
-            set => throw new NotSupportedException();
+            set => throw new System.NotSupportedException();
         }
 
         public void AddToStateManager()
@@ -516,7 +516,7 @@ namespace Rennonex
                         // first, because Remove changes Downloads while the loop runs.
                         foreach (var downloadItem in Downloads.Where(downloadItem => !Settings.Instance.RemoveAllFinishedFiles || downloadItem.State != DownloadState.Cancelled).ToList())
                         {
-                            if (Settings.Instance.RemoveAllFinishedFiles && downloadItem.State == DownloadState.Finished)
+                            if (Settings.Instance.RemoveAllFinishedFiles && downloadItem.State == DownloadState.Completed)
                             {
                                 Remove(downloadItem);
                             }

@@ -2,7 +2,7 @@ using System.ComponentModel;
 
 namespace Rennonex
 {
-    public class PlaylistContentItemViewModel:INotifyPropertyChanged
+    public partial class PlaylistContentItemViewModel:INotifyPropertyChanged
     {
         private bool _isChecked;
 

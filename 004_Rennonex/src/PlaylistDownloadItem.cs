@@ -11,7 +11,7 @@ using Rennonex.Downloader.Tasks;
 
 namespace Rennonex
 {
-    public class PlaylistDownloadItem: DownloadItem
+    public partial class PlaylistDownloadItem: DownloadItem
     {
         public PlaylistFolderOptions? PlaylistFolderOption;
         

@@ -14,14 +14,14 @@ namespace Rennonex
                 case VideoStreamType.Mp4:
                     // Returns the profile's shared static sequence rather than a new collection.
                     return Converter.Mp4ConversionProfile.PreferredAudioStreamTypesStatic;
-                case VideoStreamType.Webm:
+                case VideoStreamType.WebM:
                     return Converter.WebmConversionProfile.PreferredAudioStreamTypesStatic;
                 case VideoStreamType.Flv:
                     return Converter.FlvConversionProfile.PreferredAudioStreamTypesStatic;
                 case VideoStreamType.Aac:
                     return Converter.AacConversionProfile.PreferredAudioStreamTypesStatic;
                 default:
-                    throw new NotSupportedException(LocalizationHandler.NotYetImplementedErrorString);
+                    throw new System.NotSupportedException(LocalizationHandler.NotYetImplementedErrorString);
             }
         }
     }

@@ -12,6 +12,12 @@ namespace Rennonex.Controls
 		public System.Windows.Forms.LinkLabel lnkBtnGotIt;
 		private System.Windows.Forms.TableLayoutPanel tableLayoutPanel;
 
+		public ToolTipContent()
+		{
+			InitializeComponent();
+			InitializeControls();
+		}
+
 		private void InitializeControls()
 		{
 			// Lets the parent's background show through.
