@@ -11,16 +11,20 @@ namespace Rennonex
 
         public bool Connected { get; private set; } = NetworkInterface.GetIsNetworkAvailable();
 
+        // Mono's listener crashes when its handler is removed and added again, so it is added once.
+        public NetworkMonitor()
+        {
+            NetworkChange.NetworkAvailabilityChanged += OnNetworkAvailabilityChanged;
+        }
+
         public void StartMonitorInternetConnection()
         {
             Connected = NetworkInterface.GetIsNetworkAvailable();
-            NetworkChange.NetworkAvailabilityChanged += OnNetworkAvailabilityChanged;
             IsActive = true;
         }
 
         public void StopMonitorInternetConnection()
         {
-            NetworkChange.NetworkAvailabilityChanged -= OnNetworkAvailabilityChanged;
             IsActive = false;
         }
 

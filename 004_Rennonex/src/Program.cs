@@ -22,6 +22,7 @@ namespace Rennonex
             Directory.CreateDirectory(SharedConstants.ApplicationDataFolder);
 
             LicenseHelper.CheckGenuineness();
+            Localization.Language.Instance.SetLanguage(Settings.Instance.LanguageCode);
 
             MainWindow = new MainWindow();
             Application.Run(MainWindow);

@@ -1,6 +1,7 @@
 #!/usr/bin/env python3
 # Stand-in for YouTube (watch/playlist pages, DASH and HLS manifests, googlevideo media, captions, thumbnails,
-# signature decipher service) and for the UVDesk, Freshdesk and OpenSupports helpdesks. Python 3 stdlib only.
+# signature decipher service), for the UVDesk, Freshdesk and OpenSupports helpdesks and for the ad banner page.
+# Python 3 stdlib only.
 import argparse, base64, hashlib, json, math, os, re, threading, time
 from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
 from urllib.parse import urlsplit, parse_qs
@@ -152,6 +153,9 @@ class Handler(BaseHTTPRequestHandler):
         q = {k: v[0] for k, v in parse_qs(u.query).items()}
         if body is not None and segs[1] in HELPDESKS:
             return self.helpdesk(segs[1], body)
+        if u.path.startswith('/ads/'):  # the free-mode ad banner (Settings.AdsUrl)
+            return self.send('<html><body style="margin:0;font:12px sans-serif">Stand-in ad: '
+                             '<a href="/ads/offer.html" target="_blank">Rennonex Pro</a></body></html>')
         if path == '/watch':
             return self.watch(q.get('v'), q.get('list'))
         if path == '/playlist':

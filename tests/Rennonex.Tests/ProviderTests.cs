@@ -21,6 +21,8 @@ namespace Rennonex.Tests
 
         public string Base { get; }
 
+        public string Media => _media;
+
         public YouTubeStandIn()
         {
             string stubs = Path.GetFullPath(Path.Combine(SourceDirectory(), "..", "..", "stubs", "youtube"));

@@ -8,6 +8,8 @@ using Xunit;
 namespace Rennonex.Tests
 {
     /// <summary>The program's start over a saved download list, and the download queue.</summary>
+    /// <remarks>In the stand-in's collection, so it never runs beside AppJobsTests on the shared DownloadItemViewModel.Instance.</remarks>
+    [Collection(YouTubeCollection.Name)]
     public class StartTests
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "rennonex-start-" + Path.GetRandomFileName());
