@@ -487,6 +487,13 @@ namespace Rennonex
                     {
                         AddDownload(CreateDownloadItem(videoInfo, format, VideoQuality._4320p60fps, null));
                     }
+                    int failed = urls.Length - ((PlaylistInfo)a.Result).Items.Count;
+                    if (failed > 0)
+                    {
+                        string message = failed + " of " + urls.Length + " links could not be loaded.";
+                        ShowStatus(message);
+                        MessageBox.Show(this, message, Strings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    }
                 };
                 provider.ReceiveMediaInfo(urls);
             }

@@ -82,6 +82,10 @@ namespace Rennonex
                 return;
             }
 
+            // Any item downloading shows the playlist as downloading, with the items' average progress.
+            if (state == DownloadState.Downloading)
+                State = state;
+
             // The range check relies on the order of the DownloadState values: it treats every
             // state from Completed up to Converting as settled.
             if (state == DownloadState.Cancelled &&

@@ -80,7 +80,7 @@ namespace Rennonex.Tests
         }
 
         // The tasks raise their events on the context they are made on; off xunit's context they run directly.
-        private static void OffContext(Action test) => Task.Run(test).Wait();
+        private static void OffContext(Action test) => Task.Factory.StartNew(test, TaskCreationOptions.LongRunning).Wait();
 
         private static IMediaLink[] Analyse(string url)
         {
