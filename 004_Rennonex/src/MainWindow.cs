@@ -169,7 +169,7 @@ namespace Rennonex
             menuTools.DropDownItems.Add(Strings.Preferences + "...", null, OnPreferencesClick);
             var menuHelp = new ToolStripMenuItem("&Help");
             menuHelp.DropDownItems.Add("Licence...", null, (sender, args) => ShowLicenseWindow(LicenseWindow.Cause.Normal));
-            menuHelp.DropDownItems.Add("Rennonex was YouTube Downloader", null, OnRebrandedClick);
+            menuHelp.DropDownItems.Add(Strings.YouTubeDownloaderIsRennonex, null, OnRebrandedClick);
             menuStrip.Items.AddRange(new ToolStripItem[] { menuFile, menuTools, menuHelp });
 
             var panelLink = new Panel { Dock = DockStyle.Top, Size = new Size(790, 114) };
