@@ -167,7 +167,7 @@ namespace Rennonex.Downloader
         }
 
         /// <summary>
-        /// Same parsing as the SRT converter, but with a WEBVTT header and minute-based timestamps.
+        /// Same parsing as the SRT converter, but with a WEBVTT header and a dot before the milliseconds.
         /// </summary>
         private string ConvertXmlToVttSubtitles(string xmlData)
         {
@@ -183,8 +183,8 @@ namespace Rennonex.Downloader
             string start1, end1;
 
             subtitleIndex = 1;
-            result = "WEBVTT";
-            result = result + "Language: " + this.LanguageCode + Environment.NewLine;
+            result = "WEBVTT" + Environment.NewLine;
+            result = result + "Language: " + this.LanguageCode + Environment.NewLine + Environment.NewLine;
             textElement = xmlData.JustAfter("<text ", "<text ");
             while (!string.IsNullOrEmpty(textElement))
             {
@@ -216,10 +216,10 @@ namespace Rennonex.Downloader
 
                     startTime = TimeSpan.FromMilliseconds(startInMilliseconds);
                         endTime = TimeSpan.FromMilliseconds(endInMilliseconds);
-                        // The hours field is not written, so cue times are shown as minutes,
-                        // seconds and milliseconds only.
-                        start1 = startTime.ToString(@"mm\:ss\,fff");
-                        end1 = endTime.ToString(@"mm\:ss\,fff");
+                        // WebVTT times carry the hours and a dot before the milliseconds, for
+                        // example 01:02:03.500.
+                        start1 = startTime.ToString(@"hh\:mm\:ss\.fff");
+                        end1 = endTime.ToString(@"hh\:mm\:ss\.fff");
 
                     result = result + subtitleIndex + Environment.NewLine + start1 + " --> " + end1 + Environment.NewLine + text + Environment.NewLine + Environment.NewLine;
                     subtitleIndex++;

@@ -202,7 +202,7 @@ class Handler(BaseHTTPRequestHandler):
                    'thumbnail': {'thumbnails': self.thumbs(vid)}, 'isLiveContent': live}
         if live:
             details['isLive'] = True
-        pr = {'playabilityStatus': {'status': i.get('status', 'OK')}, 'videoDetails': details, 'args': details}
+        pr = {'playabilityStatus': {'status': i.get('status', 'OK')}, 'videoDetails': details}
         if i.get('status', 'OK') != 'OK':
             pr['playabilityStatus']['reason'] = i.get('reason', '')
             return pr

@@ -177,6 +177,17 @@ namespace Rennonex.Tests
         });
 
         [Fact]
+        public void SavedTaskObject_KeepsAByteCountPast2GB()
+        {
+            var json = new StringWriter();
+            new SinglefileDownloadTaskObject(null, "part.mp4", 3000000000L).WriteJson(new JsonTextWriter(json));
+            var restored = new SinglefileDownloadTaskObject();
+            restored.ReadJson(new JsonTextReader(new StringReader(json.ToString())));
+
+            Assert.Equal(3000000000L, restored.BytesRange);
+        }
+
+        [Fact]
         public void LiveStream_IsRecordedUntilStopped() => OffContext(() =>
         {
             IMediaLink link = Analyse(_yt.Base + "/www.youtube.com/watch?v=liv00000001").First(l => l.IsLive);

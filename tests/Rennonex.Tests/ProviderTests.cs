@@ -110,6 +110,10 @@ namespace Rennonex.Tests
             File.Delete(Path.ChangeExtension(video, "en.srt"));
             Assert.StartsWith("1" + Environment.NewLine + "00:00:00,500 --> 00:00:03,000" + Environment.NewLine + "Line one", srt);
             Assert.Contains("00:00:03,000 --> 00:00:05,000" + Environment.NewLine + "Line two & more", srt);
+
+            string vtt = File.ReadAllText(info.Subtitles.Single(s => s.LanguageCode == "en").GetFileName(".vtt"));
+            Assert.StartsWith("WEBVTT" + Environment.NewLine + "Language: en" + Environment.NewLine + Environment.NewLine
+                + "1" + Environment.NewLine + "00:00:00.500 --> 00:00:03.000" + Environment.NewLine, vtt);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using Rennonex.Debug;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using System.Web;
 
 namespace Rennonex.Downloader.Providers
 {
@@ -63,7 +64,7 @@ namespace Rennonex.Downloader.Providers
         {
             if (string.IsNullOrEmpty(givenString))
                 return string.Empty;
-            return givenString.Replace("\\x", "%").Replace("\\u", "%u");
+            return HttpUtility.UrlDecode(givenString.Replace("%", "%25").Replace("+", "%2B").Replace("\\x", "%").Replace("\\u", "%u"));
         }
     }
 }

@@ -35,7 +35,8 @@ namespace Rennonex.Downloader.Providers
 					.Value
 					.ToInt32();
 
-				videoInfo.Duration = minutes * 60 + seconds;
+				// A plain count of seconds has no minutes:seconds form and is taken as it is.
+				videoInfo.Duration = durationMatch.Success ? minutes * 60 + seconds : durationText.ToInt32();
 			}
 
 			videoInfo.Description = UnescapeHtmlEntities(pageData.GetValue("description", "\",\""));
@@ -113,10 +114,10 @@ namespace Rennonex.Downloader.Providers
 			if (!string.IsNullOrEmpty(adaptiveFmts))
 			{
 				// The format list is percent-encoded as a whole, so it is unescaped before
-				// splitting. The escaped ampersands are then removed and the entries split on
-				// commas.
+				// splitting. The escaped ampersands then become plain ones and the entries are
+				// split on commas.
 				adaptiveFmts = Uri.UnescapeDataString(adaptiveFmts);
-				List<string> links1 = Regex.Replace(adaptiveFmts, @"\\u0026", "")
+				List<string> links1 = Regex.Replace(adaptiveFmts, @"\\u0026", "&")
 					.Split(',')
 					.ToList();
 
@@ -224,7 +225,7 @@ namespace Rennonex.Downloader.Providers
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private VideoInfo HandleSingleVideoWebFallback(string url)
 		{
-			string response = HttpClientEx.GetString(string.Format("https://api.example/player?url={0}&token={1}", url, Authorization.GenerateToken()),
+			string response = HttpClientEx.GetString(string.Format("https://api.example/player?url={0}&token={1}", Uri.EscapeDataString(url), Authorization.GenerateToken()),
 				constants.strings.index_html, null, null);
 
 			if (string.IsNullOrEmpty(response))

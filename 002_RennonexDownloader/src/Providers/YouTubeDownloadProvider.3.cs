@@ -53,10 +53,9 @@ namespace Rennonex.Downloader.Providers
                     // "3600". With no such segment it gives an empty string, and that is what
                     // reaches UnixTimeStampToDateTime.
                     expiresDate = Regex.Match(source, @"expire\/(\d+)\/", RegexOptions.Singleline).Groups[1].Value;
-                    // The greedy ".*" makes this capture the last word-character run after
-                    // "mime/". In ".../mime/video%2Fmp4/clen/12345" that is "12345", which is used
-                    // as the size. A URL without a mime segment rejects the whole stream.
-                    string contentLength = Regex.Match(source, @"mime\/.*\/(\w+)", RegexOptions.Singleline).Groups[1].Value;
+                    // The size is the number of the "clen" path segment: ".../clen/12345/..."
+                    // gives "12345". A URL without a clen segment rejects the whole stream.
+                    string contentLength = Regex.Match(source, @"clen\/(\d+)", RegexOptions.Singleline).Groups[1].Value;
                     if (string.IsNullOrEmpty(contentLength))
                         return null;
                     size = ConvertUtil.ToLong(contentLength);
@@ -280,10 +279,9 @@ namespace Rennonex.Downloader.Providers
             VideoQuality streamQuality = link.ToVideoLink().VideoStreamQuality;
             if (streamQuality == VideoQuality._4320p || streamQuality == VideoQuality._4320p60fps)
             {
-                // For 4320 streams a missing field gives 0, which replaces the size taken from the
-                // Itags entry rather than keeping it.
-                link.ToVideoLink().Width = fmt[""]?.Value<int>() ?? 0;
-                link.ToVideoLink().Height = fmt[""]?.Value<int>() ?? 0;
+                // For 4320 streams a missing field keeps the size taken from the Itags entry.
+                link.ToVideoLink().Width = fmt[""]?.Value<int>() ?? tag.AsVideoTag.Width;
+                link.ToVideoLink().Height = fmt[""]?.Value<int>() ?? tag.AsVideoTag.Height;
             }
 
             return link;

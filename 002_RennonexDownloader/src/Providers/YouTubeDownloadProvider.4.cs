@@ -208,7 +208,7 @@ namespace Rennonex.Downloader.Providers
 		private string GetYouTubeVideoIdFromVideoLink(string url)
 		{
 			var htmlString = Rennonex.Common.HttpClientEx.GetString(url, "GET", null, new Dictionary<string, string> { { "User-Agent", CommonUserAgentOtherWeb } });
-			return htmlString.SubstringBetween("player_response=", "\"");
+			return htmlString.SubstringBetween("\"videoId\":\"", "\"");
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -181,7 +181,7 @@ namespace Rennonex.Downloader.Providers
             }
 
             JObject playerResponse = (JObject)JsonConvert.DeserializeObject(playerResponseRaw);
-            var playerConfigJson = playerResponse["args"];
+            var playerConfigJson = playerResponse["videoDetails"];
             if (playerConfigJson == null)
                 return false;
 

@@ -36,7 +36,7 @@ namespace Rennonex.Downloader.Tasks
                     // A missing or null byte count restores as 0, so the resume starts from the
                     // beginning.
                     if (propertyName == c_BytesRange)
-                        BytesRange = jsonTextReader.ReadAsInt32() ?? 0;
+                        BytesRange = (long?)jsonTextReader.ReadAsDecimal() ?? 0;
                 }
             }
         }
