@@ -37,7 +37,11 @@ namespace Rennonex.Common
             processInfo.RedirectStandardOutput = true;
 
             // Create the process and start executing.
-            var process = Process.Start(processInfo);
+            using var process = Process.Start(processInfo);
+
+            // The error stream is drained in the background, so a command that writes a lot of
+            // error text cannot fill its pipe and block.
+            process.BeginErrorReadLine();
 
             // Read the output of the command.
             var results = process.StandardOutput.ReadToEnd();
@@ -46,7 +50,7 @@ namespace Rennonex.Common
             process.WaitForExit();
 
             // Output is read to the end before waiting, so a command that fills the pipe cannot
-            // block the wait. Only standard output is returned; error text is not included.
+            // block the wait. Only standard output is returned; error text is discarded.
             return results;
         }
     }

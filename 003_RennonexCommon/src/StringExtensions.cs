@@ -9,7 +9,7 @@ namespace Rennonex.Common
 {
 	public static class StringExtensions
 	{
-		static readonly Regex HtmlToTextExp = new Regex("<(.|n)*?>");
+		static readonly Regex HtmlToTextExp = new Regex("<(.|\n)*?>");
 
 		public static string JustBefore(this string str, string seq)
 		{
@@ -234,7 +234,7 @@ namespace Rennonex.Common
 				return string.Empty;
 			// "&amp;" is replaced after the other entities, so "&amp;quot;" becomes the text
 			// "&quot;" rather than a quote character.
-			return givenString.Replace("&#x27;", "'").Replace("&quot;", "\"").Replace("&amp;", "&").Replace("&nbsp;", string.Empty).Trim();
+			return givenString.Replace("&#x27;", "'").Replace("&quot;", "\"").Replace("&amp;", "&").Replace("&nbsp;", " ").Trim();
 		}
 
 		public static string RemoveFromEnd(this string givenString, string strToRemove)

@@ -56,6 +56,43 @@ namespace Rennonex.Tests
         }
 
         [Fact]
+        public void HtmlToText_AndEntities_KeepTheWordsApart()
+        {
+            Assert.Equal("ab", "a<span\nclass=\"x\">b".HtmlToText());
+            Assert.Equal("a b", "a&nbsp;b".UnescapeHtmlEntities());
+        }
+
+        [Fact]
+        public void ExecuteCommand_ReturnsOutputWhenTheCommandWritesMuchErrorText()
+        {
+            // A cmd.exe on the PATH that runs "/c COMMAND" with sh, as the command processor would.
+            string bin = Path.Combine(Path.GetTempPath(), "rennonex-cmd-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "cmd.exe"), "#!/bin/sh\nshift\nexec sh -c \"$*\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "cmd.exe")).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+
+            var run = Task.Run(() => ApplicationManager.ExecuteCommand("head -c 1000000 /dev/zero >&2; echo done"));
+
+            Assert.True(run.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal("done", run.Result.Trim());
+        }
+
+        [Fact]
+        public void LimitedQueue_KeepsItsItemsWhileAnotherThreadDequeues()
+        {
+            var queue = new Rennonex.Common.Collections.LimitedQueue<int>(100);
+            var reader = Task.Run(() => { for (int i = 0; i < 1000000; i++) queue.Dequeue(); });
+
+            for (int i = 1; i <= 1000000; i++)
+                queue.Enqueue(i);
+            reader.Wait();
+
+            Assert.True(queue.Count <= 100);
+            Assert.Equal(queue.Count, queue.Count());
+        }
+
+        [Fact]
         public void GetTempFileName_IsNewEachCallInTheGivenFolder()
         {
             var folder = Path.GetTempPath();

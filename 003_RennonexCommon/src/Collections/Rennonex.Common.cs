@@ -5,15 +5,18 @@ namespace Rennonex.Common.Collections
 	using System . Collections . Generic ;public sealed class LimitedQueue < T > : LinkedList < T >
 		{
 		readonly int maxSize ;
+		public LimitedQueue (int maxSize )
+			{
+			this .maxSize =maxSize ;}
 		[MethodImpl (MethodImplOptions . NoInlining )] public void Enqueue (T item )
 			{
 			// Drops the oldest items until a slot is free, so the queue holds at most MaxSize
 			// items after the add.
-			lock (this )while (Count >=MaxSize )RemoveFirst ();base .AddLast (item );}
+			lock (this ){while (Count >=MaxSize )RemoveFirst ();base .AddLast (item );}}
 		[MethodImpl (MethodImplOptions . NoInlining )] public T Dequeue ()
 			{
 			// An empty queue returns default(T) instead of throwing.
-			T i ;i =default ;if (First !=null )
+			T i ;i =default ;lock (this )if (First !=null )
 				{
 				i =First .Value ;RemoveFirst ();
 				}
@@ -23,11 +26,11 @@ namespace Rennonex.Common.Collections
 		[MethodImpl (MethodImplOptions . NoInlining )] public T Lookup ()
 			{
 			// Reads the front item without removing it.
-			if (First ==null )return default (T );return First .Value ;
+			lock (this ){if (First ==null )return default (T );return First .Value ;}
 			}
 		[MethodImpl (MethodImplOptions . NoInlining )] public override string ToString ()
 			{
-			StringBuilder builder =new StringBuilder (MaxSize );foreach (T item in this )
+			StringBuilder builder =new StringBuilder (MaxSize );lock (this )foreach (T item in this )
 				{
 				builder .AppendLine (item .ToString ());
 				}

@@ -169,15 +169,15 @@ namespace Rennonex.Common.Reporting
             {
                 var scope = new ManagementScope();
                 var query = new ObjectQuery("SELECT * FROM Win32_OperatingSystem");
-                var searcher = new ManagementObjectSearcher(scope, query);
-                var collection = searcher.Get();
+                using var searcher = new ManagementObjectSearcher(scope, query);
+                using var collection = searcher.Get();
 
                 // Stored as "Yes"/"No" text rather than a bool, ready for display.
                 _operatingSystemInfo.Add(OsInfo.IsAdmin, IsUserAdministrator() ? "Yes" : "No");
 
                 // Add would throw on a second row. That exception is caught below and leaves
                 // Antiviruses unset.
-                foreach (var o in collection)
+                foreach (var o in collection) using (o)
                 {
                     _operatingSystemInfo.Add(OsInfo.OsCaption, o["Caption"].ToString());
                     _operatingSystemInfo.Add(OsInfo.OsVersion, o["Version"].ToString());
@@ -185,11 +185,12 @@ namespace Rennonex.Common.Reporting
 
                 // SecurityCenter2 is queried on the local machine by name. Where this namespace is
                 // missing, the exception lands in the catch below.
-                var antiVirusCollection = new ManagementObjectSearcher(@"\\" + Environment.MachineName + @"\root\SecurityCenter2", "Select * from AntivirusProduct").Get();
+                using var antiVirusSearcher = new ManagementObjectSearcher(@"\\" + Environment.MachineName + @"\root\SecurityCenter2", "Select * from AntivirusProduct");
+                using var antiVirusCollection = antiVirusSearcher.Get();
 
                 var antiVirus = new List<string>();
 
-                foreach (var o in antiVirusCollection)
+                foreach (var o in antiVirusCollection) using (o)
                 {
                     antiVirus.Add(o.GetPropertyValue("displayName").ToString());
                 }
@@ -243,7 +244,7 @@ namespace Rennonex.Common.Reporting
                     if (!versionKeyName.StartsWith("v"))
                         continue;
 
-                    var versionKey = ndpKey.OpenSubKey(versionKeyName);
+                    using var versionKey = ndpKey.OpenSubKey(versionKeyName);
                     var version = (string)versionKey.GetValue("Version", "");
                     var sp = versionKey.GetValue("SP", "").ToString();
                     var install = versionKey.GetValue("Install", "").ToString();
@@ -266,7 +267,7 @@ namespace Rennonex.Common.Reporting
 
                     foreach (var subKeyName in versionKey.GetSubKeyNames())
                     {
-                        var subKey = versionKey.OpenSubKey(subKeyName);
+                        using var subKey = versionKey.OpenSubKey(subKeyName);
                         version = (string)subKey.GetValue("Version", "");
 
                         // The subkey's SP is read only when it has a version. Otherwise the

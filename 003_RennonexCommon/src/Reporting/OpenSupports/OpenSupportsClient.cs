@@ -77,7 +77,7 @@ namespace Rennonex.Common.Reporting.OpenSupports
                             JObject data = JObject.Parse(responseReader.ReadToEnd());
                             // The token is stored only when the response reports the user as
                             // found. Otherwise this method returns false.
-                            if (data["found"].ToString() == "true")
+                            if ((bool)data["found"])
                             {
                                 _userToken = data["data"]["token"].ToString();
                                 success = true;
@@ -248,7 +248,7 @@ namespace Rennonex.Common.Reporting.OpenSupports
 		{
 			string headerStr = "Content-Disposition: form-data; name=\"" + name + "\"; filename=\"" + fileName + "\"\r\n";
 
-			headerStr = string.Concat(headerStr, "Content-Type: ", contentType, "\r\nContent-Transfer-Encoding: base64\r\n\r\n");
+			headerStr = string.Concat(headerStr, "Content-Type: ", contentType, "\r\n\r\n");
 			WriteStringToStream(targetStream, headerStr);
 		}
 

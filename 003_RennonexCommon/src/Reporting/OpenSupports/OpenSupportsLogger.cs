@@ -230,9 +230,9 @@ namespace Rennonex.Common.Reporting.OpenSupports
             // Every automatic ticket uses the same reporter address, so any regular-expression
             // check on Email applies to this constant value alone.
             ticket.Email = Constants.ExceptionUserIdentifier;
-            // The title carries the exception message followed by the app version text. The full
-            // stack detail goes into Content instead.
-            ticket.Title = exception.Message + @"\nApp Version: " + _appVersion + @"\nOS Platform: ";
+            // The title carries the exception message followed by the app version and the OS
+            // platform, each on its own line. The full stack detail goes into Content instead.
+            ticket.Title = exception.Message + "\nApp Version: " + _appVersion + "\nOS Platform: " + Environment.OSVersion;
             ticket.Content = Log.FormatException(exception);
             // The logger's current Attachment object is shared by reference with every ticket
             // created while it is set. Changing or clearing it affects only tickets created

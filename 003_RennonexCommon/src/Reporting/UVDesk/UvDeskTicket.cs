@@ -44,7 +44,7 @@ namespace Rennonex.Common.Reporting.UVDesk
         /// the customer).
         /// </summary>
 
-        [Validate(@"^[\w!#$%&'*+\-/=?\^_`{|}~]+(\.[\w!#$%&'*+\-/=?\^_`{|}~]+)*@((([\-\w]+\.)+[a-zA-Z]{2,4})|(([0-9]{1,3}\.){3}[0-9]{1,3}))$", "It is necessary to provide a valid email")]
+        [Validate(@"^[\w!#$%&'*+\-/=?\^_`{|}~]+(\.[\w!#$%&'*+\-/=?\^_`{|}~]+)*@((([\-\w]+\.)+[a-zA-Z]{2,})|(([0-9]{1,3}\.){3}[0-9]{1,3}))$", "It is necessary to provide a valid email")]
         public string From { get; set; }
 
         /// <summary>Name of the customer.</summary>
