@@ -146,7 +146,7 @@ namespace Rennonex
             IEnumerable<string> queuedOrDownloadingFiles = itemsWithSameFileNameFormat.Select(di => di.FileName);
 
             List<string> otherItemsWithSameFileNameFormat =
-                existingFiles.Union(queuedOrDownloadingFiles).ToList().Select(Path.GetFileNameWithoutExtension).ToList().Where(filename => fileName.Equals(fileName.GetNameWithoutIndex())).Distinct().ToList();
+                existingFiles.Union(queuedOrDownloadingFiles).ToList().Select(Path.GetFileNameWithoutExtension).ToList().Where(filename => fileName.Equals(filename.GetNameWithoutIndex())).Distinct().ToList();
 
             // Picks a name whose index is not among the names collected from disk and from the
             // queue.

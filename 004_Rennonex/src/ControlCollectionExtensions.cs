@@ -42,9 +42,9 @@ namespace Rennonex
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void For(this Control.ControlCollection controlCollection, int start, int end, int step, Action<Control> action)
         {
-            // End is exclusive and the index rises by one each pass. An index outside the
+            // End is exclusive and the index rises by step each pass. An index outside the
             // collection makes the indexer throw.
-            for (int iCount = start; iCount < end; iCount++)
+            for (int iCount = start; iCount < end; iCount += step)
             {
                 action(controlCollection[iCount]);
             }
@@ -64,7 +64,7 @@ namespace Rennonex
         {
             // The loop runs while end returns true for the current index. It stops on the first
             // false, so a predicate like i >= Count ends at once when start is below Count.
-            for (int iCount = start; end(iCount); iCount++)
+            for (int iCount = start; end(iCount); iCount += step)
             {
                 action(controlCollection[iCount]);
             }
@@ -86,15 +86,15 @@ namespace Rennonex
             var lstControls = new List<Control>();
             controlCollection.ForEach(ctrl =>
             {
-                // Descent happens only below controls that meet the condition. Children of a
-                // control that fails it are never examined, even when searchAllChildren is true.
+                // With searchAllChildren the children of every control are examined, whether or
+                // not the control itself meets the condition.
                 if (condition(ctrl))
                 {
                     lstControls.Add(ctrl);
-                    if (searchAllChildren)
-                    {
-                        lstControls.AddRange(ctrl.Controls.Where(condition, true));
-                    }
+                }
+                if (searchAllChildren)
+                {
+                    lstControls.AddRange(ctrl.Controls.Where(condition, true));
                 }
             });
 
@@ -115,13 +115,11 @@ namespace Rennonex
             controlCollection.ForEach(ctrl =>
             {
                 // This is an exact type match: a subclass of type does not match. As in Where,
-                // only children of matching controls are searched.
+                // the children of every control are searched.
                 if (ctrl.GetType() == type)
-                {
                     lstControls.Add(ctrl);
-                    if (searchAllChildren)
-                        lstControls.AddRange(ctrl.Controls.FindControlsByType(type, true));
-                }
+                if (searchAllChildren)
+                    lstControls.AddRange(ctrl.Controls.FindControlsByType(type, true));
             });
 
             return lstControls;

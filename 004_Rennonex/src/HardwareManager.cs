@@ -844,7 +844,14 @@ namespace Rennonex
                 var managementObject = (ManagementObject)objectEnumerator.Current;
                 try
                 {
-                    info = managementObject.GetPropertyValue("Name").ToString();
+                    // Local groups and other accounts are listed too; only the signed-in user's
+                    // account is taken.
+                    string name = managementObject.GetPropertyValue("Name").ToString();
+                    if (string.Equals(name, Environment.UserName, StringComparison.OrdinalIgnoreCase))
+                    {
+                        info = name;
+                        break;
+                    }
                 }
                 catch
                 {
@@ -967,18 +974,18 @@ namespace Rennonex
         }
 
         /// <summary>
-        /// Gets the default IP gateway of the first IP enabled network adapter, with the dots removed.
+        /// Gets the default IP gateway of the first IP enabled network adapter that has one, with the dots removed.
         /// </summary>
         /// <returns>The default IP gateway as string.</returns>
         public static string GetDefaultIpGateway()
         {
             string ipGateWay = string.Empty;
             var managementClass1 = new ManagementClass("Win32_NetworkAdapterConfiguration");
-            var instances = (ManagementObjectCollection.ManagementObjectEnumerator)managementClass1.GetInstances().GetEnumerator();
+            using var instances = (ManagementObjectCollection.ManagementObjectEnumerator)managementClass1.GetInstances().GetEnumerator();
             while (instances.MoveNext())
             {
                 var managementObject = (ManagementObject)instances.Current;
-                if (ipGateWay == string.Empty && (bool)managementObject["IPEnabled"])
+                if (ipGateWay == string.Empty && (bool)managementObject["IPEnabled"] && managementObject["DefaultIPGateway"] != null)
                 {
                     string[] inputValue = (string[])managementObject["DefaultIPGateway"];
                     ipGateWay = string.Join(",", inputValue);

@@ -128,9 +128,9 @@ namespace Rennonex
 
             if (waitingDownloads.Count < maxDownloads)
             {
-                // Items are taken in list order, busy or not; once the shared limit is reached
-                // nothing starts here.
-                foreach (var item in Items.Take(maxDownloads - waitingDownloads.Count))
+                // Waiting items are taken in list order; once the shared limit is reached nothing
+                // starts here.
+                foreach (var item in Items.Where(di => di.State == DownloadState.Queued).Take(maxDownloads - waitingDownloads.Count))
                 {
                     item.Start();
                 }

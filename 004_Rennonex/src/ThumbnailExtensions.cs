@@ -18,7 +18,7 @@ public static class ThumbnailExtensions
         byte[] imageData = null;
         try
         {
-            WebClient client = new WebClient();
+            using WebClient client = new WebClient();
             imageData = client.DownloadData(givenThumbnail.Url);
             // Image.FromStream throws ArgumentException for formats it can't read, which sends the
             // downloaded bytes to the WebP decoder.

@@ -12,7 +12,7 @@ namespace Rennonex {
         public static int GetInternetExplorerMajorVersion() {
             int result = 0;
             try {
-                RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer");
+                using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer");
                 if (registryKey != null) {
                     object obj = registryKey.GetValue("svcVersion", null) ?? registryKey.GetValue("Version", null);
                     if (obj != null) {
@@ -35,7 +35,7 @@ namespace Rennonex {
             BrowserEmulationVersion result = BrowserEmulationVersion.Default;
             try {
                 // A missing key or value, or denied access, yields Default.
-                RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION", true);
+                using RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION", true);
                 if (registryKey != null) {
                     // The value name is the executable's file name without its directory, so each
                     // executable name has its own entry.
@@ -57,7 +57,7 @@ namespace Rennonex {
         public static bool SetBrowserEmulationVersion(BrowserEmulationVersion browserEmulationVersion) {
             bool result = false;
             try {
-                RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION", true);
+                using RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION", true);
                 // The key is never created; without it nothing is written and false is returned.
                 if (registryKey != null) {
                     string programName = Path.GetFileName(Environment.GetCommandLineArgs()[0]);

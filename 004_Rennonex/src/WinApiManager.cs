@@ -31,6 +31,9 @@ namespace Rennonex
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         public static extern int SendMessage(IntPtr hWnd, int msg, int wParam, ref TOOLINFO lParam);
 
+        [DllImport("gdi32.dll")]
+        public static extern bool DeleteObject(IntPtr hObject);
+
         public static int MakeLong(int low, int high)
         {
             return (high << 16) | (low & 0xFFFF);

@@ -68,6 +68,10 @@ namespace Rennonex.Tests
                 Assert.Equal(DownloadState.Completed, item.State);
                 var probe = Process.Start(new ProcessStartInfo("ffprobe", $"-v error -show_entries stream=codec_name -of csv=p=0 \"{item.FileName}\"") { UseShellExecute = false, RedirectStandardOutput = true });
                 Assert.Equal("mp3", probe.StandardOutput.ReadToEnd().Trim());
+
+                // "Remove from list" keeps the finished file; the clean-up runs on the thread pool.
+                DownloadItemViewModel.Instance.Remove(item);
+                Assert.False(SpinWait.SpinUntil(() => !File.Exists(target), TimeSpan.FromSeconds(2)));
             }, TaskCreationOptions.LongRunning).Wait();
         }
     }

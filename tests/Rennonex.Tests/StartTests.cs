@@ -90,5 +90,38 @@ namespace Rennonex.Tests
 
             Assert.Equal(DownloadState.Downloading, items[2].State);
         }
+
+        [Fact]
+        public void PlaylistStartsItsWaitingItemsPastTheFinishedOnes()
+        {
+            Settings.Instance.MaxSimultaneousDownloads = 1;
+            DownloadItemViewModel.Initialize(null, new TreeListView());
+            var playlist = new PlaylistDownloadItem(new PlaylistInfo { Title = "List", Items = new List<VideoInfo>() }, PlaylistFolderOptions.SameFolder);
+            var items = new[] { new QueuedItem { State = DownloadState.Completed }, new QueuedItem(), new QueuedItem() };
+            foreach (var item in items)
+                playlist.Items.Add(item);
+
+            playlist.Start();
+
+            Assert.Equal<DownloadState>(new[] { DownloadState.Completed, DownloadState.Downloading, DownloadState.Queued }, items.Select(i => i.State).ToArray());
+        }
+
+        [Fact]
+        public void ControlHelpers_StepAndSearchNestedControls()
+        {
+            var form = new System.Windows.Forms.Form();
+            var panel = new System.Windows.Forms.Panel();
+            var nested = new System.Windows.Forms.Button();
+            panel.Controls.Add(nested);
+            form.Controls.AddRange(new System.Windows.Forms.Control[] { new System.Windows.Forms.Button(), panel, new System.Windows.Forms.Button(), new System.Windows.Forms.Label() });
+            var visited = new List<System.Windows.Forms.Control>();
+
+            form.Controls.For(0, 4, 2, visited.Add);
+            form.Controls.For(0, i => i < 4, 2, visited.Add);
+
+            Assert.Equal(new[] { form.Controls[0], form.Controls[2], form.Controls[0], form.Controls[2] }, visited);
+            Assert.Contains(nested, form.Controls.Where(c => c is System.Windows.Forms.Button, true));
+            Assert.Contains(nested, form.Controls.FindControlsByType(typeof(System.Windows.Forms.Button), true));
+        }
     }
 }

@@ -28,6 +28,10 @@ namespace Rennonex.Controls.TooltipEx
             /// </summary>
             private WinApiManager.TOOLINFO _toolInfo;
             /// <summary>
+            /// Native font the tooltip draws its sizing text with; deleted with the window.
+            /// </summary>
+            private IntPtr _hFont;
+            /// <summary>
             /// Control that defines content of internal tooltip.
             /// </summary>
             public readonly ContentPanel ContentPanel;
@@ -114,6 +118,7 @@ namespace Rennonex.Controls.TooltipEx
                     }
 
                     DestroyHandle();
+                    WinApiManager.DeleteObject(_hFont);
                 }
             }
             #endregion
@@ -154,14 +159,15 @@ namespace Rennonex.Controls.TooltipEx
             {
                 StringBuilder sb = new StringBuilder();
                 IntPtr fontPtr = WinApiManager.SendMessage(Handle, 0x0031 /* WM_GETFONT */, 0, 0);
-                Font font = (Font)Font.FromHfont(fontPtr);
+                Font windowFont = (Font)Font.FromHfont(fontPtr);
                 // A one-point font keeps each line and each dot small, so the text can match the
                 // content size in fine steps.
-                font = new Font(font.FontFamily, 1);
-                IntPtr hFont = font.ToHfont();
+                using Font font = new Font(windowFont.FontFamily, 1);
+                windowFont.Dispose();
+                _hFont = font.ToHfont();
                 // The tooltip sizes itself from the text in its own font, so that font must be the
                 // same one used for measuring below.
-                WinApiManager.SendMessage(Handle, 0x0030 /* WM_SETFONT */, (int)hFont, 1);
+                WinApiManager.SendMessage(Handle, 0x0030 /* WM_SETFONT */, (int)_hFont, 1);
 
                 Size s = TextRenderer.MeasureText(".", font);
 
@@ -208,6 +214,7 @@ namespace Rennonex.Controls.TooltipEx
                 // The device context of this paint event is handed to the tooltip window so it can
                 // draw its own background under the content.
                 WinApiManager.SendMessage(_toolTipHwnd, 0x0318 /* WM_PRINTCLIENT */, (int)e.Graphics.GetHdc(), 0);
+                e.Graphics.ReleaseHdc();
             }
         }
         #endregion

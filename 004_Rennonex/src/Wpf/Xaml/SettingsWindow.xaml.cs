@@ -121,15 +121,15 @@ namespace Rennonex.Wpf.Xaml
                 // Only unlicensed, non-trial users read the stored choice; for everyone else the
                 // toggle starts off.
                 _EnableBrightDataSDK = lum_sdk.api.choice == 1;
+                // The binding read the field when DataContext was set, so it is told again.
+                RaisePropertyChanged(nameof(EnableBrightDataSDK));
             }
 
-            // Returning here skips the licence-based defaults below and the restore of both the
-            // hardware-acceleration and the subtitle toggles. The subtitle toggle then stays
-            // unchecked and enabled.
+            // Without hardware acceleration support its toggle is disabled; the licence-based
+            // defaults and the restore of both toggles below still run.
             if (Converter.HardwareAcceleration.NotSupportsHardwareAcceleration == true)
             {
                 CheckBoxUseHardwareAcceleration.IsEnabled = false;
-                return;
             }
 
             // Restore settings for Download tab
@@ -195,9 +195,8 @@ namespace Rennonex.Wpf.Xaml
         {
             bool needApplication = false;
 
-            // Value is int? from IntegerUpDown, so a cleared box compares unequal to the stored
-            // limit and reaches Convert.ToInt32(null), which yields 0.
-            if (Settings.Instance.MaxSimultaneousDownloads != NumericMaxDownloads.Value)
+            // Value is int? from IntegerUpDown; a cleared box keeps the stored limit.
+            if (NumericMaxDownloads.Value.HasValue && Settings.Instance.MaxSimultaneousDownloads != NumericMaxDownloads.Value)
             {
                 Settings.Instance.MaxSimultaneousDownloads = Convert.ToInt32(NumericMaxDownloads.Value);
                 needApplication = true;
@@ -246,14 +245,13 @@ namespace Rennonex.Wpf.Xaml
             Settings.Instance.DeleteDownloadToTrash = CheckBoxDeleteDownloadToTrash.IsChecked == true;
             Settings.Instance.EnumeratePlaylist = CheckBoxEnumeratePlaylistItems.IsChecked == true;
 
-            // Two-state toggles report true or false, so whatever the disabled toggle shows is
-            // stored, replacing a null value.
-            if (CheckBoxUseHardwareAcceleration.IsChecked != null)
+            // A disabled toggle is not stored, so a null value ("not available") stays null.
+            if (CheckBoxUseHardwareAcceleration.IsChecked != null && CheckBoxUseHardwareAcceleration.IsEnabled)
             {
                 Settings.Instance.EnableHardwareAcceleration = CheckBoxUseHardwareAcceleration.IsChecked.Value;
             }
 
-            if (CheckBoxEmbedSubtitlesInVideo.IsChecked != null)
+            if (CheckBoxEmbedSubtitlesInVideo.IsChecked != null && CheckBoxEmbedSubtitlesInVideo.IsEnabled)
             {
                 Settings.Instance.EmbedSubtitlesInVideo = CheckBoxEmbedSubtitlesInVideo.IsChecked.Value;
             }
@@ -303,9 +301,10 @@ namespace Rennonex.Wpf.Xaml
                 new LanguageItem("nl-NL")
             };
 
-            // SelectedItem is set before ItemsSource. A code not in the list selects nothing.
-            ComboBoxLanguages.SelectedItem = languages.SingleOrDefault(l => l.CountryCode == Settings.Instance.LanguageCode);
+            // SelectedItem is set after ItemsSource, so the item is in the list. A code not in the
+            // list selects nothing.
             ComboBoxLanguages.ItemsSource = languages;
+            ComboBoxLanguages.SelectedItem = languages.SingleOrDefault(l => l.CountryCode == Settings.Instance.LanguageCode);
         }
 
         private void BuildCrossButtonActionComboBox()
@@ -334,7 +333,8 @@ namespace Rennonex.Wpf.Xaml
                 ComboBoxCrossButtonAction.Items.Add(action);
             }
 
-            ComboBoxCrossButtonAction.SelectedIndex = index;
+            // -1 means the combo has never been filled, so the stored action is used.
+            ComboBoxCrossButtonAction.SelectedIndex = index == -1 ? (int)Settings.Instance.CloseAppAction : index;
         }
 
         private void BuildPlaylistFolderSelectionComboBox()
@@ -381,6 +381,7 @@ namespace Rennonex.Wpf.Xaml
         protected override void OnClosing(CancelEventArgs e)
         {
             SaveSettings();
+            Rennonex.Localization.Language.Instance.LanguageChanged -= OnLanguageChanged;
 
             base.OnClosing(e);
         }
@@ -392,7 +393,7 @@ namespace Rennonex.Wpf.Xaml
 
         private void OnVideoFolderButtonClick(object sender, RoutedEventArgs e)
         {
-            var dialog = new FolderBrowserDialog
+            using var dialog = new FolderBrowserDialog
             {
                 SelectedPath = Settings.Instance.DefaultVideosDownloadFolder,
                 Description = Strings.ChooseDefaultDownloadFolder
@@ -408,7 +409,7 @@ namespace Rennonex.Wpf.Xaml
 
         private void OnMusicFolderButtonClick(object sender, RoutedEventArgs e)
         {
-            var dialog = new FolderBrowserDialog
+            using var dialog = new FolderBrowserDialog
             {
                 SelectedPath = Settings.Instance.DefaultAudiosDownloadFolder,
                 Description = Strings.ChooseDefaultDownloadFolder
