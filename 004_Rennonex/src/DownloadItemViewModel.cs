@@ -194,10 +194,10 @@ namespace Rennonex
                 }
             }
 
-            // Files are cleaned up only for these states. Any other state, a completed download
-            // among them, stops here after the item has left the list.
+            // Files are cleaned up only for these states. Any other state stops here after the
+            // item has left the list.
             if (downloadItem.State != DownloadState.Downloading && downloadItem.State != DownloadState.Error
-                && downloadItem.State != DownloadState.Paused)
+                && downloadItem.State != DownloadState.Paused && downloadItem.State != DownloadState.Completed)
             {
                 return; 
             }
@@ -612,7 +612,7 @@ namespace Rennonex
                 {
                     CancelConversion(childDownloadItem);
                 }
-                // A completed child of a playlist keeps its file.
+                // A completed download, alone or in a playlist, keeps its file.
                 else if (childDownloadItem.DownloadTask != null && childDownloadItem.State != DownloadState.Completed)
                 {
                     // The download task is treated as a BackgroundWorker so its busy state can be
