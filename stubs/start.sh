@@ -8,4 +8,4 @@ python3 stubs/youtube/server.py --port "$PORT" --media "$MEDIA" &
 SERVER=$!
 trap 'kill $SERVER' EXIT
 export MONO_IOMAP=all
-if [ -n "$DISPLAY" ]; then mono 004_Rennonex/bin/Debug/net48/Rennonex.exe; else xvfb-run -a mono 004_Rennonex/bin/Debug/net48/Rennonex.exe; fi
+if [ -n "$DISPLAY" ]; then mono Rennonex/bin/Debug/net48/Rennonex.exe; else xvfb-run -a mono Rennonex/bin/Debug/net48/Rennonex.exe; fi
