@@ -43,13 +43,13 @@ namespace Rennonex.Analyzer
                 if (sr.TokenType == JsonToken.EndObject) break;
                 if (sr.TokenType != JsonToken.PropertyName) continue;
 
-                string t = (string)sr.Value;
-                if (t == nameof(FormatName))
+                string propertyName = (string)sr.Value;
+                if (propertyName == nameof(FormatName))
                 {
                     FormatName = sr.ReadAsString();
                     continue;
                 }
-                if (t == nameof(Duration))
+                if (propertyName == nameof(Duration))
                 {
                     sr.Read();
                     // The token must be a float; Json.NET boxes whole numbers as long, so a value
@@ -57,23 +57,22 @@ namespace Rennonex.Analyzer
                     Duration = (double)sr.Value;
                     continue;
                 }
-                if (t == nameof(Size))
+                if (propertyName == nameof(Size))
                 {
                     sr.Read();
                     Size = (long)sr.Value;
                     continue;
                 }
-                if (t == nameof(File))
+                if (propertyName == nameof(File))
                 {
                     // Skip the nested StartObject, then its "@type" property name, so ReadAsString
                     // returns the type name; this relies on the link writing "@type" first, as
                     // WriteJson here does.
                     sr.Read();
                     sr.Read();
-                    string ts = sr.ReadAsString();
-                    var v = System.Reflection.Assembly.Load("Rennonex.Downloader");
+                    string typeName = sr.ReadAsString();
 #pragma warning disable CS8602 // Dereference of a possibly null reference.
-                    File = (MediaLink)Activator.CreateInstance(v.GetType(ts));
+                    File = (MediaLink)Activator.CreateInstance(System.Reflection.Assembly.Load("Rennonex.Downloader").GetType(typeName));
                     // The link reads its remaining properties up to its own EndObject, so the
                     // outer loop resumes at this object's next property.
                     File.ReadJson(sr);
