@@ -282,7 +282,7 @@ namespace Rennonex
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool HasSameFormat(Converter.ConversionProfile profile)
         {
-            return ((String) profile.FormatName).ToLowerInvariant() == Path.GetExtension(FileName).TrimStart('.');
+            return profile.FormatName.ToLowerInvariant() == Path.GetExtension(FileName).TrimStart('.');
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

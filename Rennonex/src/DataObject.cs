@@ -144,10 +144,10 @@ namespace Rennonex {
             // Video and audio are fetched as separate temp files in the default videos folder and
             // later go under DownloadFileName. Both get -1L.
             if (videoLink != null && videoLink.IsDash) {
-                MediaLink audioLink = (MediaLink)videoLink.AudioLink;
+                MediaLink audioLink = videoLink.AudioLink;
                 List<SinglefileDownloadTaskObject> files = new List<SinglefileDownloadTaskObject> {
-                    new SinglefileDownloadTaskObject(videoLink, FileSystemUtil.GetTempFileName(videoLink.MediaFormat, ((Settings)Settings.Instance).DefaultVideosDownloadFolder), -1L),
-                    new SinglefileDownloadTaskObject(audioLink, FileSystemUtil.GetTempFileName(audioLink.MediaFormat, ((Settings)Settings.Instance).DefaultVideosDownloadFolder), -1L)
+                    new SinglefileDownloadTaskObject(videoLink, FileSystemUtil.GetTempFileName(videoLink.MediaFormat, Settings.Instance.DefaultVideosDownloadFolder), -1L),
+                    new SinglefileDownloadTaskObject(audioLink, FileSystemUtil.GetTempFileName(audioLink.MediaFormat, Settings.Instance.DefaultVideosDownloadFolder), -1L)
                 };
                 taskObject = new MultifileDownloadTaskObject(DownloadFileName, files);
                 DownloadTask = new MultifileDownloadTask(taskObject);
@@ -155,7 +155,7 @@ namespace Rennonex {
                 taskObject = new SinglefileDownloadTaskObject(MediaLink, DownloadFileName, -1L);
                 DownloadTask = new SinglefileDownloadTask(taskObject);
             } else {
-                taskObject = new StreamRecordingTaskObject((IMediaLink)MediaLink, DownloadFileName);
+                taskObject = new StreamRecordingTaskObject(MediaLink, DownloadFileName);
                 DownloadTask = new StreamRecordingTask(taskObject);
             }
             DownloadTask.ReadJson(jsonTextReader, MediaLink);

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -615,9 +614,9 @@ namespace Rennonex
                 // A completed download, alone or in a playlist, keeps its file.
                 else if (childDownloadItem.DownloadTask != null && childDownloadItem.State != DownloadState.Completed)
                 {
-                    // The download task is treated as a BackgroundWorker so its busy state can be
+                    // The download task is a BackgroundWorker, so its busy state can be
                     // checked before stopping it.
-                    if (((BackgroundWorker)childDownloadItem.DownloadTask).IsBusy)
+                    if (childDownloadItem.DownloadTask.IsBusy)
                     {
                         childDownloadItem.DownloadTask.Stop();
                         childDownloadItem.DownloadTask.WaitForCompletion(2000);
