@@ -152,9 +152,7 @@ namespace Rennonex
             // queue.
             fileName = fileName.GetNameWithIndex(otherItemsWithSameFileNameFormat);
 
-            targetFileName = Path.Combine(directory, fileName + extension);
-
-            return targetFileName;
+            return Path.Combine(directory, fileName + extension);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
