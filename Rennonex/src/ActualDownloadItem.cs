@@ -145,12 +145,12 @@ namespace Rennonex
 
             IEnumerable<string> queuedOrDownloadingFiles = itemsWithSameFileNameFormat.Select(di => di.FileName);
 
-            List<string> otherItemsWithSameFileNameFormat =
+            List<string> fileNamesInUse =
                 existingFiles.Union(queuedOrDownloadingFiles).ToList().Select(Path.GetFileNameWithoutExtension).ToList().Where(filename => fileName.Equals(filename.GetNameWithoutIndex())).Distinct().ToList();
 
             // Picks a name whose index is not among the names collected from disk and from the
             // queue.
-            fileName = fileName.GetNameWithIndex(otherItemsWithSameFileNameFormat);
+            fileName = fileName.GetNameWithIndex(fileNamesInUse);
 
             return Path.Combine(directory, fileName + extension);
         }
@@ -360,14 +360,14 @@ namespace Rennonex
                 }
             }
 
-            SinglefileDownloadTask stream = sender as SinglefileDownloadTask;
+            SinglefileDownloadTask singlefileDownloadTask = sender as SinglefileDownloadTask;
 
-            if (stream == null)
+            if (singlefileDownloadTask == null)
                 return;
 
             // Uses the link's advertised length until the task reports a size.
             if (Size == 0)
-                Size = stream.DownloadTaskObject.MediaLink.Length;
+                Size = singlefileDownloadTask.DownloadTaskObject.MediaLink.Length;
         }
 
 
