@@ -123,14 +123,14 @@ namespace Rennonex
         {
             // Slots are counted across all downloads in the view model, not only this playlist, so
             // the limit is shared.
-            List<DownloadItem> waitingDownloads = DownloadItemViewModel.Instance.DownloadsFlatten.Where(d => d is ActualDownloadItem && d.IsBusy).ToList();
+            List<DownloadItem> busyDownloads = DownloadItemViewModel.Instance.DownloadsFlatten.Where(d => d is ActualDownloadItem && d.IsBusy).ToList();
             int maxDownloads = Settings.Instance.MaxSimultaneousDownloads;
 
-            if (waitingDownloads.Count < maxDownloads)
+            if (busyDownloads.Count < maxDownloads)
             {
                 // Waiting items are taken in list order; once the shared limit is reached nothing
                 // starts here.
-                foreach (var item in Items.Where(di => di.State == DownloadState.Queued).Take(maxDownloads - waitingDownloads.Count))
+                foreach (var item in Items.Where(di => di.State == DownloadState.Queued).Take(maxDownloads - busyDownloads.Count))
                 {
                     item.Start();
                 }
@@ -215,9 +215,9 @@ namespace Rennonex
 
             jsonTextWriter.WritePropertyName("Items");
             jsonTextWriter.WriteStartArray();
-            foreach (var downloadItem in Items.Select(d => d.ToDataObject(true)))
+            foreach (var dataObject in Items.Select(d => d.ToDataObject(true)))
             {
-                downloadItem.WriteJson(jsonTextWriter);
+                dataObject.WriteJson(jsonTextWriter);
             }
             jsonTextWriter.WriteEndArray();
 
