@@ -114,9 +114,9 @@ namespace Rennonex
                 {
                     // The taskbar shows the mean progress of the running downloads. For example,
                     // 40 and 80 give 60.
-                    var averageProcess = activeDownloads.Sum(d => d.Progress) / activeDownloads.Count;
+                    var averageProgress = activeDownloads.Sum(d => d.Progress) / activeDownloads.Count;
                     
-                    TaskbarManager.Instance.SetProgressValue(averageProcess, 100);
+                    TaskbarManager.Instance.SetProgressValue(averageProgress, 100);
                 }
                 else if (Downloads.Any(d => d.State == DownloadState.Converting))
                 {
@@ -132,10 +132,10 @@ namespace Rennonex
             catch { }
         }
 
-        internal static void Initialize(object data, TreeListView objectListView)
+        internal static void Initialize(object data, TreeListView treeListView)
         {
             // Instance is replaced on each call and loads its saved list straight away.
-            Instance = new DownloadItemViewModel(objectListView);
+            Instance = new DownloadItemViewModel(treeListView);
             Instance.RestoreState(data);
         }
 
@@ -256,9 +256,9 @@ namespace Rennonex
                     {
                         Directory.Delete(dir);
                     }
-                    catch (Exception Ex)
+                    catch (Exception ex)
                     {
-                        Log.Error(Ex.Message, Ex);
+                        Log.Error(ex.Message, ex);
                     }
                 }
                 return;
@@ -377,9 +377,9 @@ namespace Rennonex
                 if (jsonTextReader.TokenType == JsonToken.PropertyName && (string)jsonTextReader.Value == "Items")
                 {
                     // The concrete item type is created from the type name stored in the file.
-                    var obj = (Model.DownloadItem)Activator.CreateInstance(Type.GetType(jsonTextReader.ReadAsString()));
-                    obj.ReadJson(jsonTextReader);
-                    var actualDownloadItem = obj.ToActualDownloadItem();
+                    var oldFormatItem = (Model.DownloadItem)Activator.CreateInstance(Type.GetType(jsonTextReader.ReadAsString()));
+                    oldFormatItem.ReadJson(jsonTextReader);
+                    var actualDownloadItem = oldFormatItem.ToActualDownloadItem();
 
                     if (data is MainWindow window)
                     {
@@ -463,8 +463,8 @@ namespace Rennonex
                         {
                             if (jsonTextReader.TokenType == JsonToken.PropertyName)
                             {
-                                var token = (string)jsonTextReader.Value;
-                                if (token.Equals("DownloadItems"))
+                                var propertyName = (string)jsonTextReader.Value;
+                                if (propertyName.Equals("DownloadItems"))
                                 {
                                     //for backward compatibility with v4.2.*
                                     if (version == null || version < new Version(4, 3, 0))
@@ -476,7 +476,7 @@ namespace Rennonex
                                         DeserializeV2(jsonTextReader, data);
                                     }
                                 }
-                                else if (token.Equals("Version"))
+                                else if (propertyName.Equals("Version"))
                                 {
                                     version = Version.Parse(jsonTextReader.ReadAsString());
                                 }
