@@ -16,12 +16,12 @@ namespace Rennonex.Common.Collections
 		[MethodImpl (MethodImplOptions . NoInlining )] public T Dequeue ()
 			{
 			// An empty queue returns default(T) instead of throwing.
-			T i ;i =default ;lock (this )if (First !=null )
+			T item ;item =default ;lock (this )if (First !=null )
 				{
-				i =First .Value ;RemoveFirst ();
+				item =First .Value ;RemoveFirst ();
 				}
 
-			return i ;
+			return item ;
 			}
 		[MethodImpl (MethodImplOptions . NoInlining )] public T Lookup ()
 			{
