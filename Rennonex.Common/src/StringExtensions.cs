@@ -32,7 +32,6 @@ namespace Rennonex.Common
 
 		public static string JustAfter(this string str, string seq, string seqEnd)
 		{
-			var s = str;
 			try
 			{
 				// The search is case-sensitive. A missing start marker returns null, while any
@@ -44,7 +43,7 @@ namespace Rennonex.Common
 					var endIndex = str.IndexOf(seqEnd, startIndex, StringComparison.Ordinal);
 					// A missing end marker takes the rest of the string.
 					var len = (endIndex > 0 ? endIndex : str.Length) - startIndex;
-					return s.Substring(startIndex, len);
+					return str.Substring(startIndex, len);
 				}
 
 				return null;
