@@ -67,8 +67,8 @@ namespace Rennonex.Common
 					startIndex += seq.Length;
 					if (startIndex >= str.Length) return string.Empty;
 					var endIndex = str.IndexOf(seqEnd, startIndex);
-					var l = (endIndex > 0 ? endIndex : str.Length) - startIndex;
-					return str.Substring(startIndex, l);
+					var length = (endIndex > 0 ? endIndex : str.Length) - startIndex;
+					return str.Substring(startIndex, length);
 				}
 
 				return string.Empty;
@@ -92,8 +92,8 @@ namespace Rennonex.Common
 				if (startIndex < 0)
 					return null;
 				startIndex += seq.Length;
-				var l = str.Length - startIndex;
-				return source.Substring(startIndex, l);
+				var length = str.Length - startIndex;
+				return source.Substring(startIndex, length);
 			}
 			catch (Exception)
 			{
