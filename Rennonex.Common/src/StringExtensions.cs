@@ -101,14 +101,14 @@ namespace Rennonex.Common
 			}
 		}
 
-		public static bool IsValidFileName(this string expression)
+		public static bool IsValidFileName(this string path)
 		{
-			return File.Exists(expression);
+			return File.Exists(path);
 		}
 
-		public static bool IsFileAudioFormat(this string expression)
+		public static bool IsFileAudioFormat(this string path)
 		{
-			var extension = Path.GetExtension(expression).ToLower().ToLower();
+			var extension = Path.GetExtension(path).ToLower().ToLower();
 			if(extension == ".mp3" || extension == ".m4a" || extension == ".wav")
 				return true;
 			return false;
