@@ -108,7 +108,7 @@ namespace Rennonex.Common
 
 		public static bool IsFileAudioFormat(this string path)
 		{
-			var extension = Path.GetExtension(path).ToLower().ToLower();
+			var extension = Path.GetExtension(path).ToLower();
 			if(extension == ".mp3" || extension == ".m4a" || extension == ".wav")
 				return true;
 			return false;
