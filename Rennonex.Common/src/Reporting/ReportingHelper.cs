@@ -177,10 +177,10 @@ namespace Rennonex.Common.Reporting
 
                 // Add would throw on a second row. That exception is caught below and leaves
                 // Antiviruses unset.
-                foreach (var o in collection) using (o)
+                foreach (var operatingSystem in collection) using (operatingSystem)
                 {
-                    _operatingSystemInfo.Add(OsInfo.OsCaption, o["Caption"].ToString());
-                    _operatingSystemInfo.Add(OsInfo.OsVersion, o["Version"].ToString());
+                    _operatingSystemInfo.Add(OsInfo.OsCaption, operatingSystem["Caption"].ToString());
+                    _operatingSystemInfo.Add(OsInfo.OsVersion, operatingSystem["Version"].ToString());
                 }
 
                 // SecurityCenter2 is queried on the local machine by name. Where this namespace is
@@ -190,9 +190,9 @@ namespace Rennonex.Common.Reporting
 
                 var antiVirus = new List<string>();
 
-                foreach (var o in antiVirusCollection) using (o)
+                foreach (var product in antiVirusCollection) using (product)
                 {
-                    antiVirus.Add(o.GetPropertyValue("displayName").ToString());
+                    antiVirus.Add(product.GetPropertyValue("displayName").ToString());
                 }
 
                 _operatingSystemInfo.Add(OsInfo.Antiviruses, antiVirus);
