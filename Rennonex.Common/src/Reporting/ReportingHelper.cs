@@ -124,12 +124,12 @@ namespace Rennonex.Common.Reporting
                 // Bytes over the threshold. For example, 1,250,000 bytes gives 250,000, and
                 // copying starts there so only the last 1,000,000 bytes, the newest log lines, are
                 // kept.
-                var size = bytes.Length - UvDeskAttachment.AttachmentSizeThreshold;
+                var excess = bytes.Length - UvDeskAttachment.AttachmentSizeThreshold;
 
-                if (size > 0)
+                if (excess > 0)
                 {
                     var buffer = new byte[UvDeskAttachment.AttachmentSizeThreshold];
-                    Array.Copy(bytes, size, buffer, 0, UvDeskAttachment.AttachmentSizeThreshold);
+                    Array.Copy(bytes, excess, buffer, 0, UvDeskAttachment.AttachmentSizeThreshold);
                     bytes = buffer;
                 }
 
