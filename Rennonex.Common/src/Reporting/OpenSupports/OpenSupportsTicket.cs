@@ -86,15 +86,15 @@ namespace Rennonex.Common.Reporting.OpenSupports
             // The ticket starts valid and turns invalid on the first property whose value fails
             // its Validate pattern.
             bool result = true;
-            List<string> f;
+            List<string> fails;
             
-            f = new List<string>();
+            fails = new List<string>();
             // Each public property is paired with each Validate attribute it carries, so one
             // property with two attributes is checked twice. Only failing pairs yield their
             // failure text. The property value is cast to string, so a validated property must be
             // a string. A null value passed to Regex.IsMatch throws ArgumentNullException rather
             // than counting as a failure.
-            foreach (string s in GetType().GetProperties()
+            foreach (string failure in GetType().GetProperties()
                                         .SelectMany(p => p.GetCustomAttributes(typeof(Validate), false).Cast<Validate>(), (p, a) => new { propertyInfo = p, validate = a })
                                         .Where(e => !e.validate.Expression.IsMatch((string)e.propertyInfo.GetValue(this, null)))
                                         .Select(e => e.validate.Failure))
@@ -103,14 +103,14 @@ namespace Rennonex.Common.Reporting.OpenSupports
                 // A failing rule whose failure text is null or empty still makes the result false
                 // but adds nothing to the list. The returned array can therefore be empty even
                 // when validation fails.
-                if (string.IsNullOrEmpty(s)) continue;
+                if (string.IsNullOrEmpty(failure)) continue;
                 
-                f.Add(s);
+                fails.Add(failure);
             }
             
             // When every rule passes, failures is an empty array rather than null, so callers can
             // enumerate it without a null check.
-            failures = f.ToArray();
+            failures = fails.ToArray();
             return result;
         }
     }
