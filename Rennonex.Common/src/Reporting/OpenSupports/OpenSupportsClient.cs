@@ -238,8 +238,8 @@ namespace Rennonex.Common.Reporting.OpenSupports
 		private void WriteBoundary(Stream targetStream, bool isFinalBoundary)
 		{
 			// The closing boundary carries a trailing "--" and is the last thing written.
-			string str = (!isFinalBoundary) ? ("--" + _boundary + "\r\n") : ("--" + _boundary + "--");
-			byte[] boundaryBuffer = _encoding.GetBytes(str);
+			string boundaryLine = (!isFinalBoundary) ? ("--" + _boundary + "\r\n") : ("--" + _boundary + "--");
+			byte[] boundaryBuffer = _encoding.GetBytes(boundaryLine);
 
 			targetStream.Write(boundaryBuffer, 0, boundaryBuffer.Length);
 		}
