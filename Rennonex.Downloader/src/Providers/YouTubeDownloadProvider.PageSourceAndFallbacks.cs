@@ -90,17 +90,17 @@ namespace Rennonex.Downloader.Providers
 			{
 				dashManifestUrl = dashManifestUrl.Replace(@"\/", "/");
 
-				Match dmem = _dashManifestEncryptedSignatureRegex.Match(dashManifestUrl);
+				Match encryptedSignatureMatch = _dashManifestEncryptedSignatureRegex.Match(dashManifestUrl);
 
-				if (dmem.Success)
+				if (encryptedSignatureMatch.Success)
 				{
-					string sig = YouTubeSignatureDecipher.DecryptFromWebSide(dmem.Groups[1].ToString(),
+					string signature = YouTubeSignatureDecipher.DecryptFromWebSide(encryptedSignatureMatch.Groups[1].ToString(),
 						html5PlayerPath, videoInfo.SourceUrl);
 
 					// The encrypted signature segment of the manifest URL is replaced with a
 					// "/signature/" segment holding the deciphered value, so the manifest request
 					// carries a usable signature.
-					dashManifestUrl = dashManifestUrl.Replace(dmem.ToString(), $@"/signature/{sig}");
+					dashManifestUrl = dashManifestUrl.Replace(encryptedSignatureMatch.ToString(), $@"/signature/{signature}");
 				}
 
 				string dashManifest = HttpClientEx.GetString(dashManifestUrl, constants.strings.index_html, null, null);
@@ -117,7 +117,7 @@ namespace Rennonex.Downloader.Providers
 				// splitting. The escaped ampersands then become plain ones and the entries are
 				// split on commas.
 				adaptiveFmts = Uri.UnescapeDataString(adaptiveFmts);
-				List<string> links1 = Regex.Replace(adaptiveFmts, @"\\u0026", "&")
+				List<string> adaptiveEntries = Regex.Replace(adaptiveFmts, @"\\u0026", "&")
 					.Split(',')
 					.ToList();
 
@@ -125,7 +125,7 @@ namespace Rennonex.Downloader.Providers
 
 				// Entries that CreateMediaLink cannot turn into a link come back null and are
 				// dropped.
-				links.AddRange(links1.Select(s => CreateMediaLink(s, html5PlayerPath, url))
+				links.AddRange(adaptiveEntries.Select(s => CreateMediaLink(s, html5PlayerPath, url))
 					.Where(l => l != null));
 			}
 
@@ -135,14 +135,14 @@ namespace Rennonex.Downloader.Providers
 			{
 				// Unlike the adaptive list, each comma-separated entry here is unescaped on its
 				// own after splitting.
-				List<string> links2 = streamMap
+				List<string> streamMapEntries = streamMap
 					.Split(',')
 					.Select(s => Uri.UnescapeDataString(s))
 					.ToList();
 
 				string url = videoInfo.SourceUrl;
 
-				links.AddRange(links2.Select(s => CreateMediaLink(s, html5PlayerPath, url))
+				links.AddRange(streamMapEntries.Select(s => CreateMediaLink(s, html5PlayerPath, url))
 					.Where(l => l != null));
 			}
 
@@ -233,35 +233,35 @@ namespace Rennonex.Downloader.Providers
 
 			JObject root = JObject.Parse(response);
 
-			VideoInfo toRet = new VideoInfo(true);
+			VideoInfo videoInfo = new VideoInfo(true);
 
 			if (root.SelectToken("error") != null)
 			{
 				throw new VideoServerException(root["error"].ToString(), url);
 			}
 
-			toRet.Title = root.SelectToken("videoDetails.title").ToString();
-			toRet.SourceUrl = url;
-			toRet.Description = root["videoDetails"]?["shortDescription"]?.Value<string>();
+			videoInfo.Title = root.SelectToken("videoDetails.title").ToString();
+			videoInfo.SourceUrl = url;
+			videoInfo.Description = root["videoDetails"]?["shortDescription"]?.Value<string>();
 
 			// Capacity is preset to the number of adaptive formats, which is the most links that
 			// can be added.
 			List<MediaLink> links = new List<MediaLink>(root.SelectToken("streamingData.adaptiveFormats").Children().Count());
 
-			foreach (JToken jfmt in root.SelectToken("streamingData.adaptiveFormats").Children())
+			foreach (JToken format in root.SelectToken("streamingData.adaptiveFormats").Children())
 			{
-				string streamUrl = jfmt["url"].ToString();
-				int itagNumber = jfmt["itag"].ToObject<int>();
+				string streamUrl = format["url"].ToString();
+				int itagNumber = format["itag"].ToObject<int>();
 				// Expiry and size are read from the stream URL's query string. A missing clen
 				// gives a size of 0.
 				long streamExpiration = Regex.Match(streamUrl, @"[?&;]expiry=([^&;]+)", RegexOptions.Singleline).Groups[1].Value.ToInt64();
 				string streamSizeString = Regex.Match(streamUrl, @"[?&]clen=([^&;]+)", RegexOptions.Singleline).Groups[1].Value;
 				long streamSize = string.IsNullOrEmpty(streamSizeString) ? 0 : streamSizeString.ToInt64();
-				bool isLive = jfmt["isLive"].Value<bool>();
+				bool isLive = format["isLive"].Value<bool>();
 
 				if (isLive)
 				{
-					streamUrl = jfmt["hlsManifestUrl"].Value<string>();
+					streamUrl = format["hlsManifestUrl"].Value<string>();
 
 					if (string.IsNullOrEmpty(streamUrl))
 						continue;
@@ -300,11 +300,11 @@ namespace Rennonex.Downloader.Providers
 			string thumbnail = root.SelectToken("playerConfig.thumbnails[0].url")?.Value<string>();
 
 			if (!string.IsNullOrEmpty(thumbnail))
-				toRet.Thumbnails.Add(new Thumbnail(thumbnail, 0, 0));
+				videoInfo.Thumbnails.Add(new Thumbnail(thumbnail, 0, 0));
 
-			toRet.Links = links.ToArray();
+			videoInfo.Links = links.ToArray();
 
-			return toRet;
+			return videoInfo;
 		}
 
 		#endregion
