@@ -181,19 +181,18 @@ namespace Rennonex.Downloader.Providers
             }
 
             JObject playerResponse = (JObject)JsonConvert.DeserializeObject(playerResponseRaw);
-            var playerConfigJson = playerResponse["videoDetails"];
-            if (playerConfigJson == null)
+            var videoDetails = playerResponse["videoDetails"];
+            if (videoDetails == null)
                 return false;
 
             // The title, duration, description and thumbnails are filled in before the playability
             // check. When a NotSupportedException carries videoInfo, these fields are already
             // populated.
-            string title = ((string)playerConfigJson["title"]).Replace('+', ' ');
-            videoInfo.Title = title;
-            videoInfo.Duration = playerConfigJson["lengthSeconds"].Value<int>();
-            videoInfo.Description = playerConfigJson["shortDescription"].Value<string>().Replace('+', ' ');
+            videoInfo.Title = ((string)videoDetails["title"]).Replace('+', ' ');
+            videoInfo.Duration = videoDetails["lengthSeconds"].Value<int>();
+            videoInfo.Description = videoDetails["shortDescription"].Value<string>().Replace('+', ' ');
 
-            foreach (JToken thumbnail in playerConfigJson["thumbnail"]["thumbnails"])
+            foreach (JToken thumbnail in videoDetails["thumbnail"]["thumbnails"])
             {
                 videoInfo.Thumbnails.Add(new Thumbnail(thumbnail["url"].Value<string>(), thumbnail["width"].Value<int>(), thumbnail["height"].Value<int>()));
             }
@@ -212,9 +211,9 @@ namespace Rennonex.Downloader.Providers
 
             var links = new List<MediaLink>();
 
-            JToken isLiveToken = playerConfigJson["isLive"];
+            JToken isLiveToken = videoDetails["isLive"];
             bool? isLive = isLiveToken != null ? isLiveToken.Value<bool>() : (bool?)null;
-            bool isLiveContent = playerConfigJson["isLiveContent"].Value<bool>();
+            bool isLiveContent = videoDetails["isLiveContent"].Value<bool>();
 
             // A live stream needs both isLive and isLiveContent to be true. Such streams take
             // their links only from the HLS manifest and return before the DASH and format lists
