@@ -149,10 +149,10 @@ namespace Rennonex.Downloader.Providers
 					signature = signatureMatch.Groups[1].Value;
 				}
 
-                Itag result;
+                Itag tag;
                 if (Itags.ContainsKey(itag))
                 {
-                    result = Itags[itag];
+                    tag = Itags[itag];
                 }
                 else
                 {
@@ -166,15 +166,15 @@ namespace Rennonex.Downloader.Providers
 				// itag table, not the playlist.
 				VideoLink videoLink = new VideoLink(
 					value,
-					result.AsVideoTag.Quality,
-					result.AsVideoTag.StreamType,
+					tag.AsVideoTag.Quality,
+					tag.AsVideoTag.StreamType,
 					DateTimeUtil.UnixTimeStampToDateTime(expire),
 					0)
 				{
 					Itag = itag,
 					IsLive = true,
-					Width = result.Width,
-					Height = result.Height,
+					Width = tag.Width,
+					Height = tag.Height,
 					Signature = signature
 				};
 
