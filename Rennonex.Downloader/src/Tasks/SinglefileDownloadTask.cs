@@ -64,8 +64,8 @@ namespace Rennonex.Downloader.Tasks
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void Callback(object state)
 		{
-			SinglefileDownloadTask c = (SinglefileDownloadTask)state;
-			c.Progress = (int)c._downloader.Progress;
+			SinglefileDownloadTask task = (SinglefileDownloadTask)state;
+			task.Progress = (int)task._downloader.Progress;
 		}
 
 		/// <summary>
