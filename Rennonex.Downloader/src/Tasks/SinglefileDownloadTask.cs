@@ -153,7 +153,7 @@ namespace Rennonex.Downloader.Tasks
 			// The handle must be reset before the worker starts. A handle left set by an earlier
 			// pause or end would let the worker's wait return at once.
 			WaitHandle.Reset();
-			RunWorkerAsync((object)_downloadTaskObject);
+			RunWorkerAsync(_downloadTaskObject);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -317,7 +317,7 @@ namespace Rennonex.Downloader.Tasks
 			{
 				return;
 			}
-			_downloader = new Rennonex.Downloader.Core.Downloader(ResourceLocation.FromUrl(((IMediaLink)base.Link).Url), null, base.FileName, segments, state, remoteFileInfo, 5, createdDateTime);
+			_downloader = new Rennonex.Downloader.Core.Downloader(ResourceLocation.FromUrl(base.Link.Url), null, base.FileName, segments, state, remoteFileInfo, 5, createdDateTime);
 			_downloader.StateChanged += new EventHandler(OnDownloaderStateChanged);
 			_downloader.InfoReceived += new EventHandler(OnDownloaderInfoReceived);
 			DownloadManager.Instance.Add(_downloader, false);
@@ -341,7 +341,7 @@ namespace Rennonex.Downloader.Tasks
 				jsonTextWriter.WritePropertyName(GetString(2108));
 				jsonTextWriter.WriteValue(_downloadTaskObject.FileName);
 				jsonTextWriter.WritePropertyName(GetString(12692));
-				jsonTextWriter.WriteValue((object)_downloader.State);
+				jsonTextWriter.WriteValue(_downloader.State);
 				jsonTextWriter.WritePropertyName(GetString(12706));
 				jsonTextWriter.WriteValue(_downloader.CreatedDateTime.Ticks);
 				if (_downloader.RemoteFileInfo != null)
@@ -371,7 +371,7 @@ namespace Rennonex.Downloader.Tasks
 			}
 			// If the partial file is gone, the task restarts from offset 0 instead of the saved
 			// byte count.
-			_downloadTaskObject = new SinglefileDownloadTaskObject((MediaLink)(object)base.Link, base.FileName, File.Exists(base.FileName) ? BytesDownloadedTotal : 0L);
+			_downloadTaskObject = new SinglefileDownloadTaskObject((MediaLink)base.Link, base.FileName, File.Exists(base.FileName) ? BytesDownloadedTotal : 0L);
 			Start();
 		}
 
@@ -385,7 +385,7 @@ namespace Rennonex.Downloader.Tasks
 		protected override void OnDoWork(DoWorkEventArgs e)
 		{
 			SinglefileDownloadTaskObject singlefileDownloadTaskObject = (SinglefileDownloadTaskObject)e.Argument;
-			MediaLink mediaLink = (MediaLink)singlefileDownloadTaskObject.MediaLink;
+			MediaLink mediaLink = singlefileDownloadTaskObject.MediaLink;
 			if (mediaLink == null)
 			{
 				throw new ArgumentNullException(GetString(12792), GetString(12814));
@@ -413,7 +413,7 @@ namespace Rennonex.Downloader.Tasks
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnDownloaderInfoReceived(object sender, EventArgs eventArgs)
 		{
-			MediaLink mediaLink = (MediaLink)_downloadTaskObject.MediaLink;
+			MediaLink mediaLink = _downloadTaskObject.MediaLink;
 			// The remote size is copied only while the link's length is still unknown (0). A known
 			// length is never overwritten.
 			if (mediaLink.Length == 0L)
