@@ -137,7 +137,7 @@ namespace Rennonex.Downloader.Tasks
 			_downloadTaskObject = (SinglefileDownloadTaskObject)downloadTaskObject;
 			base.Link = _downloadTaskObject.MediaLink;
 			base.FileName = _downloadTaskObject.FileName;
-			_timer = new Timer(Callback, this, -1, -1);
+			_timer = new Timer(Callback, this, Timeout.Infinite, Timeout.Infinite);
 			_waitHandle = new ManualResetEvent(true);
 		}
 
@@ -432,30 +432,30 @@ namespace Rennonex.Downloader.Tasks
 			case DownloaderState.Working:
 				NotifyDownloadStateChanged(DownloadState.Downloading);
 				// Progress polling starts immediately and repeats every two seconds. Every state
-				// that ends or pauses the work stops it with -1, -1.
+				// that ends or pauses the work stops it with Timeout.Infinite.
 				_timer.Change(TimeSpan.Zero, TimeSpan.FromSeconds(2.0));
 				break;
 			case DownloaderState.Pausing:
 				break;
 			case DownloaderState.Paused:
 				WaitHandle.Set();
-				_timer.Change(-1, -1);
+				_timer.Change(Timeout.Infinite, Timeout.Infinite);
 				NotifyDownloadStateChanged(_enqueue ? DownloadState.Queued : DownloadState.Paused);
 				break;
 			case DownloaderState.Ended:
 				WaitHandle.Set();
-				_timer.Change(-1, -1);
+				_timer.Change(Timeout.Infinite, Timeout.Infinite);
 				NotifyDownloadFinished(new DownloadFinishedEventArgs(DownloadState.Completed));
 				break;
 			case DownloaderState.EndedWithError:
 				WaitHandle.Set();
-				_timer.Change(-1, -1);
+				_timer.Change(Timeout.Infinite, Timeout.Infinite);
 				NotifyDownloadError(new DownloadErrorEventArgs(Rennonex.Downloader.DownloadError.Unknown, downloader.LastError));
 				NotifyDownloadStateChanged(DownloadState.Error);
 				break;
 			case DownloaderState.Canceled:
 				WaitHandle.Set();
-				_timer.Change(-1, -1);
+				_timer.Change(Timeout.Infinite, Timeout.Infinite);
 				NotifyDownloadStateChanged(DownloadState.Cancelled);
 				break;
 			}
