@@ -50,7 +50,7 @@ namespace Rennonex.Downloader
                             // that ReadAsString returns the type name written by the link.
                             jsonTextReader.Read();
                             jsonTextReader.Read();
-                            string mediaLinkName = (string)jsonTextReader.ReadAsString();
+                            string mediaLinkName = jsonTextReader.ReadAsString();
                             // The link's concrete type is resolved by name in this assembly, so
                             // the written type name must be a full type name from it.
                             Assembly assm = Assembly.Load("Rennonex.Downloader");
@@ -63,7 +63,7 @@ namespace Rennonex.Downloader
                         ByteRange = jsonTextReader.ReadAsInt32() ?? 0;
                         break;
                     case "FileName":
-                        FileName = (string)jsonTextReader.ReadAsString();
+                        FileName = jsonTextReader.ReadAsString();
                         break;
                 }
             }
