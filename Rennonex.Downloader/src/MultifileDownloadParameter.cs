@@ -53,8 +53,7 @@ namespace Rennonex.Downloader
                             string mediaLinkName = jsonTextReader.ReadAsString();
                             // The link's concrete type is resolved by name in this assembly, so
                             // the written type name must be a full type name from it.
-                            Assembly assm = Assembly.Load("Rennonex.Downloader");
-                            Link = (MediaLink)Activator.CreateInstance(assm.GetType(mediaLinkName));
+                            Link = (MediaLink)Activator.CreateInstance(Assembly.Load("Rennonex.Downloader").GetType(mediaLinkName));
                             Link.ReadJson(jsonTextReader);
                             break;
                         }
