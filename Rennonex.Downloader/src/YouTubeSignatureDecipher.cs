@@ -33,11 +33,9 @@ namespace Rennonex.Downloader
             {
                 jsPlayer = "https://player-host.example" + jsPlayer;
             }
-            string url;
-            url = string.Format(Constant.OnlineSubtitleDomain + "decipher?s={0}&jsPlayer={1}&token={2}", s, jsPlayer, Authorization.GenerateToken());
+            string url = string.Format(Constant.OnlineSubtitleDomain + "decipher?s={0}&jsPlayer={1}&token={2}", s, jsPlayer, Authorization.GenerateToken());
 
-            string org = null;
-            org = HttpUtil.Instance.GetDataSync(url);
+            string org = HttpUtil.Instance.GetDataSync(url);
 
             stopwatch.Stop();
 
