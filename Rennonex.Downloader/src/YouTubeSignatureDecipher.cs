@@ -35,17 +35,17 @@ namespace Rennonex.Downloader
             }
             string url = string.Format(Constant.OnlineSubtitleDomain + "decipher?s={0}&jsPlayer={1}&token={2}", s, jsPlayer, Authorization.GenerateToken());
 
-            string org = HttpUtil.Instance.GetDataSync(url);
+            string reply = HttpUtil.Instance.GetDataSync(url);
 
             stopwatch.Stop();
 
             // An expired token is raised as an authentication error carrying the reply, the
             // signature and the full player URL in Data.
-            if (org.Contains("Token Expired"))
+            if (reply.Contains("Token Expired"))
             {
                 var ex = new System.Security.Authentication.AuthenticationException("Token Expired")
                 {
-                    Data = {{"url", org}}
+                    Data = {{"url", reply}}
                 };
 
                 ex.Data.Add("s", s);
@@ -55,16 +55,16 @@ namespace Rennonex.Downloader
 
             // An empty reply or an unchanged signature counts as a failed decipher; the retry
             // builds a new URL so it carries a freshly generated token.
-            if (org == string.Empty || (org == s && !string.IsNullOrEmpty(jsPlayer)))
+            if (reply == string.Empty || (reply == s && !string.IsNullOrEmpty(jsPlayer)))
             {
                 url = string.Format(Constant.OnlineSubtitleDomain + "decipher?s={0}&jsPlayer={1}&token={2}", s, jsPlayer, Authorization.GenerateToken());
-                org = HttpUtil.Instance.GetDataSync(url);
+                reply = HttpUtil.Instance.GetDataSync(url);
             }
 
             // The stopwatch stopped before the retry, so this time covers only the first request.
             Debug.Log.Debug($"online decode sig cost {stopwatch.ElapsedMilliseconds}ms");
 
-            return org;
+            return reply;
         }
     }
 }
