@@ -10,16 +10,16 @@ namespace Rennonex.Downloader.Utils
     public static class ZipUtil
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static byte[] Zip(string str)
+        public static byte[] Zip(string text)
         {
             using (var compressedStream = new MemoryStream())
-            using (var zipStream = new ZipFile())
+            using (var archive = new ZipFile())
             {
-                zipStream.CompressionLevel = CompressionLevel.BestCompression;
+                archive.CompressionLevel = CompressionLevel.BestCompression;
                 // The entry name "{}" must match the name both Unzip overloads look up; text is
                 // stored as UTF-8 and read back as UTF-8.
-                zipStream.AddEntry("{}", str, Encoding.UTF8);
-                zipStream.Save(compressedStream);
+                archive.AddEntry("{}", text, Encoding.UTF8);
+                archive.Save(compressedStream);
 
                 // Read only after Save, which writes the whole archive into the memory stream.
                 return compressedStream.ToArray();
@@ -30,9 +30,9 @@ namespace Rennonex.Downloader.Utils
         public static string Unzip(byte[] bytes)
         {
             using (var inputStream = new MemoryStream(bytes))
-            using (var zipStream = ZipFile.Read(inputStream))
+            using (var archive = ZipFile.Read(inputStream))
             {
-                var zippedFile = zipStream["{}"];
+                var zippedFile = archive["{}"];
                 // Capacity comes from the entry's uncompressed size; Convert.ToInt32 throws
                 // OverflowException above int.MaxValue.
                 using (var stream = new MemoryStream(Convert.ToInt32(zippedFile.UncompressedSize)))
@@ -47,9 +47,9 @@ namespace Rennonex.Downloader.Utils
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string Unzip(Stream inputStream)
         {
-            using (var zipStream = ZipFile.Read(inputStream))
+            using (var archive = ZipFile.Read(inputStream))
             {
-                var zippedFile = zipStream["{}"];
+                var zippedFile = archive["{}"];
                 using (var stream = new MemoryStream(Convert.ToInt32(zippedFile.UncompressedSize)))
                 {
                     zippedFile.Extract(stream);
