@@ -106,7 +106,7 @@ namespace Rennonex.Downloader
             string start, end;
             double startInMilliseconds = 0, endInMilliseconds = 0;
             TimeSpan startTime, endTime;
-            string start1,end1;
+            string startTimestamp,endTimestamp;
 
             subtitleIndex = 1;
             result = string.Empty;
@@ -151,10 +151,10 @@ namespace Rennonex.Downloader
                     endTime = TimeSpan.FromMilliseconds(endInMilliseconds);
 
                     // SRT times use a comma before the milliseconds, for example 00:01:02,500.
-                    start1 = startTime.ToString(@"hh\:mm\:ss\,fff");
-                    end1 = endTime.ToString(@"hh\:mm\:ss\,fff");
+                    startTimestamp = startTime.ToString(@"hh\:mm\:ss\,fff");
+                    endTimestamp = endTime.ToString(@"hh\:mm\:ss\,fff");
 
-                    result = result + subtitleIndex + Environment.NewLine + start1 + " --> " + end1 + Environment.NewLine + text + Environment.NewLine + Environment.NewLine;
+                    result = result + subtitleIndex + Environment.NewLine + startTimestamp + " --> " + endTimestamp + Environment.NewLine + text + Environment.NewLine + Environment.NewLine;
                     subtitleIndex++;
                 }
                 catch
@@ -180,7 +180,7 @@ namespace Rennonex.Downloader
             string start, end;
             double startInMilliseconds = 0, endInMilliseconds = 0;
             TimeSpan startTime, endTime;
-            string start1, end1;
+            string startTimestamp, endTimestamp;
 
             subtitleIndex = 1;
             result = "WEBVTT" + Environment.NewLine;
@@ -218,10 +218,10 @@ namespace Rennonex.Downloader
                         endTime = TimeSpan.FromMilliseconds(endInMilliseconds);
                         // WebVTT times carry the hours and a dot before the milliseconds, for
                         // example 01:02:03.500.
-                        start1 = startTime.ToString(@"hh\:mm\:ss\.fff");
-                        end1 = endTime.ToString(@"hh\:mm\:ss\.fff");
+                        startTimestamp = startTime.ToString(@"hh\:mm\:ss\.fff");
+                        endTimestamp = endTime.ToString(@"hh\:mm\:ss\.fff");
 
-                    result = result + subtitleIndex + Environment.NewLine + start1 + " --> " + end1 + Environment.NewLine + text + Environment.NewLine + Environment.NewLine;
+                    result = result + subtitleIndex + Environment.NewLine + startTimestamp + " --> " + endTimestamp + Environment.NewLine + text + Environment.NewLine + Environment.NewLine;
                     subtitleIndex++;
                 }
                 catch
