@@ -103,7 +103,7 @@ namespace Rennonex.Downloader
             string result;
             string textElement;
             string text;
-            string start, end;
+            string start, duration;
             double startInMilliseconds = 0, endInMilliseconds = 0;
             TimeSpan startTime, endTime;
             string startTimestamp,endTimestamp;
@@ -132,15 +132,15 @@ namespace Rennonex.Downloader
                         startInMilliseconds = Convert.ToDouble(startSplit[0]) * 1000d + Convert.ToDouble(startSplit[1].PadRight(3, '0').Substring(0, 3));
                     }
 
-                    end = textElement.JustAfter("dur=\"", "\"");
-                    if (end != null) end = end.Replace(">", "");
-                    else end = string.Empty;
-                    if (end.IndexOf(".") == -1)
-                        endInMilliseconds = startInMilliseconds +  Convert.ToDouble(end) * 1000d;
+                    duration = textElement.JustAfter("dur=\"", "\"");
+                    if (duration != null) duration = duration.Replace(">", "");
+                    else duration = string.Empty;
+                    if (duration.IndexOf(".") == -1)
+                        endInMilliseconds = startInMilliseconds +  Convert.ToDouble(duration) * 1000d;
                     else
                     {
-                        string[] endSplit = end.Split(Convert.ToChar("."));
-                        endInMilliseconds = startInMilliseconds + Convert.ToDouble(endSplit[0]) * 1000d + Convert.ToDouble(endSplit[1].PadRight(3, '0').Substring(0, 3));
+                        string[] durationSplit = duration.Split(Convert.ToChar("."));
+                        endInMilliseconds = startInMilliseconds + Convert.ToDouble(durationSplit[0]) * 1000d + Convert.ToDouble(durationSplit[1].PadRight(3, '0').Substring(0, 3));
                     }
 
                     text = HttpUtility.HtmlDecode(textElement.JustAfter(">", "</text>"));
@@ -177,7 +177,7 @@ namespace Rennonex.Downloader
             string result;
             string textElement;
             string text;
-            string start, end;
+            string start, duration;
             double startInMilliseconds = 0, endInMilliseconds = 0;
             TimeSpan startTime, endTime;
             string startTimestamp, endTimestamp;
@@ -202,13 +202,13 @@ namespace Rennonex.Downloader
 
                     // Unlike the SRT path, a missing dur here throws on Replace, and the catch
                     // skips the entry.
-                    end = textElement.JustAfter("dur=\"", "\"").Replace(">", "");
-                    if (end.IndexOf(".") == -1)
-                        endInMilliseconds = Convert.ToDouble(end) * 1000d + startInMilliseconds;
+                    duration = textElement.JustAfter("dur=\"", "\"").Replace(">", "");
+                    if (duration.IndexOf(".") == -1)
+                        endInMilliseconds = Convert.ToDouble(duration) * 1000d + startInMilliseconds;
                     else
                     {
-                        string[] endSplit = end.Split(Convert.ToChar("."));
-                        endInMilliseconds = Convert.ToDouble(endSplit[0]) * 1000d + Convert.ToDouble(endSplit[1].PadRight(3, '0').Substring(0, 3)) +startInMilliseconds;
+                        string[] durationSplit = duration.Split(Convert.ToChar("."));
+                        endInMilliseconds = Convert.ToDouble(durationSplit[0]) * 1000d + Convert.ToDouble(durationSplit[1].PadRight(3, '0').Substring(0, 3)) +startInMilliseconds;
                     }
 
                     text = HttpUtility.HtmlDecode(textElement.JustAfter(">", "</text>"));
