@@ -54,9 +54,7 @@ namespace Rennonex.Downloader.Providers
             if (string.IsNullOrEmpty(pageData))
                 throw new ArgumentNullException("pageData");
 
-            var title = pageData.JustAfter("<title>", "</title>");
-
-            return title;
+            return pageData.JustAfter("<title>", "</title>");
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
