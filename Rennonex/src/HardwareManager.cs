@@ -109,35 +109,35 @@ namespace Rennonex
             // 16 bytes that gives 8 groups of 4 hex digits.
             string hashHex = "";
 
-            //Step 3 Format each byte of the hash as a hexadecimal string.
+            //Format each byte of the hash as a hexadecimal string.
             for (int i = 0; i < bytes.Length; ++i)
             {
                 // Each byte is split into two 4-bit halves, 0 to 15. The high half is written
                 // first. For example, 0xAB gives 'A' then 'B'.
-                Int32 bite = bytes[i];
-                //Need to check Max value, otherwise place 0
-                Int32 maxStringLength = (bite & 0x0F);
-                //Need to check Min value, otherwise place 0
-                Int32 minStringLength = ((bite >> 4) & 0x0F);
+                Int32 byteValue = bytes[i];
+                //Low half of the byte
+                Int32 lowNibble = (byteValue & 0x0F);
+                //High half of the byte
+                Int32 highNibble = ((byteValue >> 4) & 0x0F);
 
                 // 0x41 is 'A', so half values 10 to 15 map to 'A' through 'F'. Values 0 to 9 are
                 // written as a single decimal digit.
-                if (minStringLength > 9)
+                if (highNibble > 9)
                 {
-                    hashHex += ((Char)((minStringLength - 10) + 0x41)).ToString();
+                    hashHex += ((Char)((highNibble - 10) + 0x41)).ToString();
                 }
                 else
                 {
-                    hashHex += minStringLength.ToString();
+                    hashHex += highNibble.ToString();
                 }
 
-                if (maxStringLength > 9)
+                if (lowNibble > 9)
                 {
-                    hashHex += ((Char)((maxStringLength - 10) + 0x41)).ToString();
+                    hashHex += ((Char)((lowNibble - 10) + 0x41)).ToString();
                 }
                 else
                 {
-                    hashHex += maxStringLength.ToString().ToLower();
+                    hashHex += lowNibble.ToString().ToLower();
                 }
 
                 // (i + 1) % 2 == 0 marks the end of each two-byte pair. The next check leaves the
@@ -167,33 +167,33 @@ namespace Rennonex
             // gives "ab", so 16 bytes give 32 characters.
             string hashHex = "";
 
-            //Step 3 Format each byte of the hash as a hexadecimal string.
+            //Format each byte of the hash as a hexadecimal string.
             for (int i = 0; i < bytes.Length; i++)
             {
-                Int32 bite = bytes[i];
-                //Need to check Max value, otherwise place 0
-                Int32 maxStringLength = (bite & 0x0F);
-                //Need to check Min value, otherwise place 0
-                Int32 minStringLength = ((bite >> 4) & 0x0F);
+                Int32 byteValue = bytes[i];
+                //Low half of the byte
+                Int32 lowNibble = (byteValue & 0x0F);
+                //High half of the byte
+                Int32 highNibble = ((byteValue >> 4) & 0x0F);
 
                 // Same nibble mapping as the dashed form, lowercased so letters come out as 'a' to
                 // 'f'.
-                if (minStringLength > 9)
+                if (highNibble > 9)
                 {
-                    hashHex += ((Char)((minStringLength - 10) + 0x41)).ToString().ToLower();
+                    hashHex += ((Char)((highNibble - 10) + 0x41)).ToString().ToLower();
                 }
                 else
                 {
-                    hashHex += minStringLength.ToString();
+                    hashHex += highNibble.ToString();
                 }
 
-                if (maxStringLength > 9)
+                if (lowNibble > 9)
                 {
-                    hashHex += ((Char)((maxStringLength - 10) + 0x41)).ToString().ToLower();
+                    hashHex += ((Char)((lowNibble - 10) + 0x41)).ToString().ToLower();
                 }
                 else
                 {
-                    hashHex += maxStringLength.ToString();
+                    hashHex += lowNibble.ToString();
                 }
             }
             return hashHex;
