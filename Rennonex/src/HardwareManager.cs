@@ -625,7 +625,7 @@ namespace Rennonex
             string serialNo = string.Empty;
 
             using (ManagementObjectCollection.ManagementObjectEnumerator objectEnumerator =
-                                (ManagementObjectCollection.ManagementObjectEnumerator)instances.GetEnumerator())
+                                instances.GetEnumerator())
             {
                 ManagementObject managementObject;
                 while (objectEnumerator.MoveNext())
@@ -676,7 +676,7 @@ namespace Rennonex
             string info = "";
             ManagementObjectSearcher managementObjectSearcher =
                 new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BaseBoard");
-            ManagementObjectCollection objectEnumerator = (ManagementObjectCollection)managementObjectSearcher.Get();
+            ManagementObjectCollection objectEnumerator = managementObjectSearcher.Get();
             // There is no break, so with several instances the last one read decides the result.
             foreach (ManagementObject managementObject in objectEnumerator)
             {
@@ -703,7 +703,7 @@ namespace Rennonex
             string info = "";
             ManagementObjectSearcher managementObjectSearcher =
                 new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BaseBoard");
-            ManagementObjectCollection objectEnumerator = (ManagementObjectCollection)managementObjectSearcher.Get();
+            ManagementObjectCollection objectEnumerator = managementObjectSearcher.Get();
             // There is no break, so the last board instance read decides the result.
             foreach (ManagementObject managementObject in objectEnumerator)
             {
@@ -730,7 +730,7 @@ namespace Rennonex
             ManagementObjectSearcher managementObjectSearcher =
                 new ManagementObjectSearcher("root\\CIMV2", "select * from Win32_CDROMDrive");
             ManagementObjectCollection.ManagementObjectEnumerator objectEnumerator =
-                (ManagementObjectCollection.ManagementObjectEnumerator)managementObjectSearcher.Get().GetEnumerator();
+                managementObjectSearcher.Get().GetEnumerator();
             // There is no break, so the last drive's value wins. With no drives the result is the
             // empty string.
             while (objectEnumerator.MoveNext())
@@ -757,7 +757,7 @@ namespace Rennonex
         {
             string info = "";
             var managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BIOS");
-            var objectEnumerator = ((ManagementObjectCollection)managementObjectSearcher.Get()).GetEnumerator();
+            var objectEnumerator = managementObjectSearcher.Get().GetEnumerator();
             // There is no break, so the last BIOS instance read decides the result. With no
             // instances the result is empty.
             while (objectEnumerator.MoveNext())
@@ -811,7 +811,7 @@ namespace Rennonex
         {
             string info = "";
             var managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BIOS");
-            var objectEnumerator = ((ManagementObjectCollection)managementObjectSearcher.Get()).GetEnumerator();
+            var objectEnumerator = managementObjectSearcher.Get().GetEnumerator();
             // There is no break, so the last instance read decides the result. A null caption
             // becomes "None".
             while (objectEnumerator.MoveNext())
@@ -838,7 +838,7 @@ namespace Rennonex
             string info = "";
             var managementObjectSearcher =
                 new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Account WHERE LocalAccount=True");
-            var objectEnumerator = (ManagementObjectCollection.ManagementObjectEnumerator)managementObjectSearcher.Get().GetEnumerator();
+            var objectEnumerator = managementObjectSearcher.Get().GetEnumerator();
             while (objectEnumerator.MoveNext())
             {
                 var managementObject = (ManagementObject)objectEnumerator.Current;
@@ -906,7 +906,7 @@ namespace Rennonex
             int count = 0;
 
             //Only executes when there are items, using enumerator.
-            using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = (ManagementObjectCollection.ManagementObjectEnumerator)managementObjectSearcher.Get().GetEnumerator())
+            using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = managementObjectSearcher.Get().GetEnumerator())
             {
                 // Each array overwrites count, so with several memory arrays only the last one's
                 // MemoryDevices is returned.
@@ -932,7 +932,7 @@ namespace Rennonex
         {
             var managementClass = new ManagementClass("Win32_Processor");
             string manufacture = string.Empty;
-            using (var managementObjectCollectionEnumerator = (ManagementObjectCollection.ManagementObjectEnumerator)managementClass.GetInstances().GetEnumerator())
+            using (var managementObjectCollectionEnumerator = managementClass.GetInstances().GetEnumerator())
             {
                 while (managementObjectCollectionEnumerator.MoveNext())
                 {
@@ -957,7 +957,7 @@ namespace Rennonex
         {
             var managementClass = new ManagementClass("Win32_Processor");
             int clockSpeed = 0;
-            using (var managementObjectCollectionEnumerator = (ManagementObjectCollection.ManagementObjectEnumerator)managementClass.GetInstances().GetEnumerator())
+            using (var managementObjectCollectionEnumerator = managementClass.GetInstances().GetEnumerator())
             {
                 while (managementObjectCollectionEnumerator.MoveNext())
                 {
@@ -981,7 +981,7 @@ namespace Rennonex
         {
             string ipGateWay = string.Empty;
             var managementClass1 = new ManagementClass("Win32_NetworkAdapterConfiguration");
-            using var instances = (ManagementObjectCollection.ManagementObjectEnumerator)managementClass1.GetInstances().GetEnumerator();
+            using var instances = managementClass1.GetInstances().GetEnumerator();
             while (instances.MoveNext())
             {
                 var managementObject = (ManagementObject)instances.Current;
@@ -1028,7 +1028,7 @@ namespace Rennonex
             var managementObjectSearcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BIOS");
             var languageInOs = string.Empty;
 
-            var objectEnumerator = ((ManagementObjectCollection)managementObjectSearcher.Get()).GetEnumerator();
+            var objectEnumerator = managementObjectSearcher.Get().GetEnumerator();
             while (objectEnumerator.MoveNext())
             {
                 var managementObject = (ManagementObject)objectEnumerator.Current;
@@ -1092,7 +1092,7 @@ namespace Rennonex
             string strProcessorDescription;
             var managementClass = new ManagementClass("Win32_Processor");
             var processorInformation = string.Empty;
-            using (var objectEnumerator = (ManagementObjectCollection.ManagementObjectEnumerator)managementClass.GetInstances().GetEnumerator())
+            using (var objectEnumerator = managementClass.GetInstances().GetEnumerator())
             {
                 while (objectEnumerator.MoveNext())
                 {
@@ -1125,7 +1125,7 @@ namespace Rennonex
         {
             var managementClass = new ManagementClass("Win32_ComputerSystem");
             var computerName = string.Empty;
-            using (var objectEnumerator = (ManagementObjectCollection.ManagementObjectEnumerator)managementClass.GetInstances().GetEnumerator())
+            using (var objectEnumerator = managementClass.GetInstances().GetEnumerator())
             {
                 while (objectEnumerator.MoveNext())
                 {
