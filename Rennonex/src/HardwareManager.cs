@@ -421,11 +421,11 @@ namespace Rennonex
             //Find a MAC Address which fulfill the following condition.
             //1) IPEnabled must be true
             //2) MACAddress is not null
-            string tempVal = GetHardwareData("Win32_NetworkAdapterConfiguration", "MACAddress", "IPEnabled");
+            string macAddress = GetHardwareData("Win32_NetworkAdapterConfiguration", "MACAddress", "IPEnabled");
             // GetHardwareData already maps empty results to Not Available, so this line adds no
             // new case.
-            tempVal = string.IsNullOrWhiteSpace(tempVal) ? Constants.NOT_AVAILABLE : tempVal;
-            return "[MAC: MACAddress= " + tempVal + "]";
+            macAddress = string.IsNullOrWhiteSpace(macAddress) ? Constants.NOT_AVAILABLE : macAddress;
+            return "[MAC: MACAddress= " + macAddress + "]";
         }
 
         #endregion
@@ -645,26 +645,26 @@ namespace Rennonex
         /// <returns>The unique Mac address of a LAN machine</returns>
         public static string GetMacAddress()
         {
-            string tempVal = string.Empty;
-            ManagementClass managementClass1 = new ManagementClass("Win32_NetworkAdapterConfiguration");
-            ManagementObjectCollection instances = managementClass1.GetInstances();
-            tempVal = string.Empty;
+            string macAddress = string.Empty;
+            ManagementClass managementClass = new ManagementClass("Win32_NetworkAdapterConfiguration");
+            ManagementObjectCollection instances = managementClass.GetInstances();
+            macAddress = string.Empty;
             foreach (ManagementObject managementObject in instances)
             {
                 // Stops at the first IP-enabled adapter that has a MAC address.
-                if (tempVal != string.Empty)
+                if (macAddress != string.Empty)
                     break;
                 // This unboxing cast throws if IPEnabled is null. The ToString on the next line
                 // throws if an enabled adapter has no MacAddress.
                 if ((bool)managementObject["IPEnabled"])
-                    tempVal = managementObject["MacAddress"].ToString();
+                    macAddress = managementObject["MacAddress"].ToString();
             }
 
             // Only dots are removed, so a value in colon form is returned unchanged.
-            if (!string.IsNullOrWhiteSpace(tempVal))
-                tempVal = tempVal.Replace(".", "");
+            if (!string.IsNullOrWhiteSpace(macAddress))
+                macAddress = macAddress.Replace(".", "");
 
-            return tempVal;
+            return macAddress;
         }
 
         /// <summary>
@@ -676,9 +676,9 @@ namespace Rennonex
             string info = "";
             ManagementObjectSearcher managementObjectSearcher =
                 new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BaseBoard");
-            ManagementObjectCollection objectEnumerator = managementObjectSearcher.Get();
+            ManagementObjectCollection instances = managementObjectSearcher.Get();
             // There is no break, so with several instances the last one read decides the result.
-            foreach (ManagementObject managementObject in objectEnumerator)
+            foreach (ManagementObject managementObject in instances)
             {
                 try
                 {
@@ -703,9 +703,9 @@ namespace Rennonex
             string info = "";
             ManagementObjectSearcher managementObjectSearcher =
                 new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BaseBoard");
-            ManagementObjectCollection objectEnumerator = managementObjectSearcher.Get();
+            ManagementObjectCollection instances = managementObjectSearcher.Get();
             // There is no break, so the last board instance read decides the result.
-            foreach (ManagementObject managementObject in objectEnumerator)
+            foreach (ManagementObject managementObject in instances)
             {
                 try
                 {
@@ -980,11 +980,11 @@ namespace Rennonex
         public static string GetDefaultIpGateway()
         {
             string ipGateWay = string.Empty;
-            var managementClass1 = new ManagementClass("Win32_NetworkAdapterConfiguration");
-            using var instances = managementClass1.GetInstances().GetEnumerator();
-            while (instances.MoveNext())
+            var managementClass = new ManagementClass("Win32_NetworkAdapterConfiguration");
+            using var enumerator = managementClass.GetInstances().GetEnumerator();
+            while (enumerator.MoveNext())
             {
-                var managementObject = (ManagementObject)instances.Current;
+                var managementObject = (ManagementObject)enumerator.Current;
                 if (ipGateWay == string.Empty && (bool)managementObject["IPEnabled"] && managementObject["DefaultIPGateway"] != null)
                 {
                     string[] inputValue = (string[])managementObject["DefaultIPGateway"];
@@ -1096,8 +1096,8 @@ namespace Rennonex
             {
                 while (objectEnumerator.MoveNext())
                 {
-                    var processorDescription = objectEnumerator.Current;
-                    strProcessorDescription = (string)processorDescription["Name"];
+                    var processor = objectEnumerator.Current;
+                    strProcessorDescription = (string)processor["Name"];
 
                     // These replacements shorten text of the form "Family x Model y Stepping z"
                     // and turn ": " into a space. The results are then comma-joined with Caption
@@ -1110,8 +1110,8 @@ namespace Rennonex
                     // There is no break, so with several processors the last one's description is
                     // returned.
                     processorInformation = strProcessorDescription + "," + //Seperate using "," comma.
-                                           ((string)processorDescription["Caption"]) + "," +
-                                           (string)processorDescription["ProcessorId"];
+                                           ((string)processor["Caption"]) + "," +
+                                           (string)processor["ProcessorId"];
                 }
             }
             return processorInformation;
