@@ -408,8 +408,7 @@ namespace Rennonex
             string driver = GetHardwareData("Win32_VideoController", "DriverVersion");
             string name = GetHardwareData("Win32_VideoController", "Name");
 
-            string tempVal = driver + "-" + name;
-            return "[Video info: ID = " + tempVal + "]";
+            return "[Video info: ID = " + driver + "-" + name + "]";
         }
 
         /// <summary>
@@ -619,8 +618,7 @@ namespace Rennonex
         /// <returns>The HDD serial number on a LAN machine</returns>
         public static string GetHddSerialNo()
         {
-            string classPath = "Win32_DiskDrive";
-            ManagementClass managementClass = new ManagementClass(classPath);
+            ManagementClass managementClass = new ManagementClass("Win32_DiskDrive");
             ManagementObjectCollection instances = managementClass.GetInstances();
             string serialNo = string.Empty;
 
@@ -882,8 +880,7 @@ namespace Rennonex
                 {
                     ManagementObject managementObject = (ManagementObject)objectEnumerator.Current;
                     // Convert.ToInt64 maps a null Capacity to 0, so that module adds nothing.
-                    var info = Convert.ToInt64(managementObject["Capacity"]);
-                    cap = cap + info;
+                    cap = cap + Convert.ToInt64(managementObject["Capacity"]);
                 }
             }
             catch
