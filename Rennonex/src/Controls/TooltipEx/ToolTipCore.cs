@@ -244,7 +244,7 @@ namespace Rennonex.Controls.TooltipEx
             Hide();
             _currentToolTip = new ToolTipWindow(content, ownerHandle, x, y);
             // Moving the mouse into the content closes the tooltip.
-            _currentToolTip.ContentPanel.MouseEnter += wk;
+            _currentToolTip.ContentPanel.MouseEnter += OnContentMouseEnter;
 
             // With zero or a negative duration no timer starts, and the tooltip stays until it is
             // hidden or replaced.
@@ -310,11 +310,11 @@ namespace Rennonex.Controls.TooltipEx
         #region Methods
 
         #region Events
-        private void wj(object a, EventArgs c) {
+        private void OnDurationTimerTick(object sender, EventArgs e) {
             Hide();
         }
         
-        private void wk(object a, EventArgs c) {
+        private void OnContentMouseEnter(object sender, EventArgs e) {
             // The timer is stopped so it cannot fire after the tooltip is gone.
             _durationTimer.Stop();
             Hide();
