@@ -169,27 +169,27 @@ namespace Rennonex.Controls.TooltipEx
                 // same one used for measuring below.
                 WinApiManager.SendMessage(Handle, 0x0030 /* WM_SETFONT */, (int)_hFont, 1);
 
-                Size s = TextRenderer.MeasureText(".", font);
+                Size textSize = TextRenderer.MeasureText(".", font);
 
                 // Rounds up so the stacked lines are at least as tall as the content: for a
                 // 40-pixel-high content and 6-pixel lines, (40 + 5) / 6 = 7 lines.
-                int count = (content.Height + s.Height - 1) / s.Height;
+                int count = (content.Height + textSize.Height - 1) / textSize.Height;
                 for (int i = 0; i < count; i++)
                 {
                     sb.Append("//\r\n");
                 }
 
-                s = TextRenderer.MeasureText(sb.ToString(), font);
+                textSize = TextRenderer.MeasureText(sb.ToString(), font);
                 // Widens the target by the gap between text height and content height, so the
                 // native margins around the text match the margins around the content once the
                 // text is stretched.
-                int width = content.Width + s.Height - content.Height;
+                int width = content.Width + textSize.Height - content.Height;
                 // Grows the text one dot at a time until it reaches the target width, so the
                 // native window sizes itself to hold the content.
-                while (s.Width < width)
+                while (textSize.Width < width)
                 {
                     sb.Append(".");
-                    s = TextRenderer.MeasureText(sb.ToString(), font);
+                    textSize = TextRenderer.MeasureText(sb.ToString(), font);
                 }
                 return sb.ToString();
             }
