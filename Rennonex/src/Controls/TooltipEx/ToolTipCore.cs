@@ -159,7 +159,7 @@ namespace Rennonex.Controls.TooltipEx
             {
                 StringBuilder sb = new StringBuilder();
                 IntPtr fontPtr = WinApiManager.SendMessage(Handle, 0x0031 /* WM_GETFONT */, 0, 0);
-                Font windowFont = (Font)Font.FromHfont(fontPtr);
+                Font windowFont = Font.FromHfont(fontPtr);
                 // A one-point font keeps each line and each dot small, so the text can match the
                 // content size in fine steps.
                 using Font font = new Font(windowFont.FontFamily, 1);
