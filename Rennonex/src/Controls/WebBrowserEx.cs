@@ -1,51 +1,66 @@
 namespace Rennonex.Controls
 {
     using System;
-    using System.Windows;
-    using System.Windows.Threading;
-    using Microsoft.VisualBasic;
+    using System.Runtime.InteropServices;
+    using System.Windows.Forms;
 
     /// <summary>
-    /// Carries the arguments of a pending navigation to handlers; Cancel is writable so a handler
-    /// can stop the navigation by setting it to true.
+    /// A WebBrowser that also reports NewWindow3, which carries the address of the window a page
+    /// wants to open.
     /// </summary>
-    public class WebBrowserExBeforeNavigate2EventArgs : EventArgs
+    public class WebBrowserEx : WebBrowser
     {
-        public WebBrowserExBeforeNavigate2EventArgs(string url, object flags, string targetFrameName, string postData, object headers, bool cancel)
+        private AxHost.ConnectionPointCookie _cookie;
+
+        public event EventHandler<WebBrowserExNewWindow3EventArgs> NewWindow3;
+
+        protected override void CreateSink()
         {
-            Url = url;
-            Flags = flags;
-            TargetFrameName = targetFrameName;
-            PostData = postData;
-            Headers = headers;
-            Cancel = cancel;
+            base.CreateSink();
+
+            // Only the Internet Explorer control has the COM events; other hosts give no instance.
+            if (ActiveXInstance != null)
+            {
+                _cookie = new AxHost.ConnectionPointCookie(ActiveXInstance, new WebBrowserExEvents(this), typeof(DWebBrowserEvents2));
+            }
         }
 
-        public bool Cancel { get; set; }
-        public string Url { get; set; }
-        public string TargetFrameName { get; set; }
-        public string PostData { get; set; }
-        public object Flags { get; set; }
-        public object Headers { get; set; }
-    }
-
-    /// <summary>
-    /// Carries the arguments of a pending new-window request; a handler sets Cancel to true to stop
-    /// the window from opening.
-    /// </summary>
-    public class WebBrowserExNewWindow3EventArgs : EventArgs
-    {
-        public WebBrowserExNewWindow3EventArgs(string url, uint flags, string urlContext, bool cancel)
+        protected override void DetachSink()
         {
-            Url = url;
-            Flags = flags;
-            UrlContext = urlContext;
-            Cancel = cancel;
+            _cookie?.Disconnect();
+            _cookie = null;
+            base.DetachSink();
         }
 
-        public bool Cancel { get; set; }
-        public uint Flags { get; set; }
-        public string Url { get; set; }
-        public string UrlContext { get; set; }
+        private void OnNewWindow3(WebBrowserExNewWindow3EventArgs args)
+        {
+            NewWindow3?.Invoke(this, args);
+        }
+
+        [ComImport, Guid("34A715A0-6587-11D0-924A-0020AFC7AC4D"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+        private interface DWebBrowserEvents2
+        {
+            [DispId(273)]
+            void NewWindow3([In, Out, MarshalAs(UnmanagedType.IDispatch)] ref object ppDisp, [In, Out] ref bool cancel, [In] uint dwFlags,
+                [In, MarshalAs(UnmanagedType.BStr)] string bstrUrlContext, [In, MarshalAs(UnmanagedType.BStr)] string bstrUrl);
+        }
+
+        [ClassInterface(ClassInterfaceType.None)]
+        private class WebBrowserExEvents : StandardOleMarshalObject, DWebBrowserEvents2
+        {
+            private readonly WebBrowserEx _browser;
+
+            public WebBrowserExEvents(WebBrowserEx browser)
+            {
+                _browser = browser;
+            }
+
+            public void NewWindow3(ref object ppDisp, ref bool cancel, uint dwFlags, string bstrUrlContext, string bstrUrl)
+            {
+                WebBrowserExNewWindow3EventArgs args = new WebBrowserExNewWindow3EventArgs(bstrUrl, dwFlags, bstrUrlContext, cancel);
+                _browser.OnNewWindow3(args);
+                cancel = args.Cancel;
+            }
+        }
     }
 }
