@@ -14,9 +14,9 @@ namespace Rennonex {
             try {
                 using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer");
                 if (registryKey != null) {
-                    object obj = registryKey.GetValue("svcVersion", null) ?? registryKey.GetValue("Version", null);
-                    if (obj != null) {
-                        string version = obj.ToString();
+                    object versionValue = registryKey.GetValue("svcVersion", null) ?? registryKey.GetValue("Version", null);
+                    if (versionValue != null) {
+                        string version = versionValue.ToString();
                         int separator = version.IndexOf('.');
                         if (separator != -1) {
                             Int32.TryParse(version.Substring(0, separator), out result);
@@ -40,10 +40,10 @@ namespace Rennonex {
                     // The value name is the executable's file name without its directory, so each
                     // executable name has its own entry.
                     string programName = Path.GetFileName(Environment.GetCommandLineArgs()[0]);
-                    object obj = registryKey.GetValue(programName, null);
-                    if (obj != null) {
+                    object storedValue = registryKey.GetValue(programName, null);
+                    if (storedValue != null) {
                         // Any stored number is cast, even one matching no enum member.
-                        result = (BrowserEmulationVersion)Convert.ToInt32(obj);
+                        result = (BrowserEmulationVersion)Convert.ToInt32(storedValue);
                     }
                 }
             }
