@@ -26,9 +26,9 @@ namespace Rennonex
         {
             // Count is read again on every pass, so an action that adds or removes controls shifts
             // the indices and can skip or repeat controls.
-            for (int iCount = 0; iCount < controlCollection.Count; iCount++)
+            for (int index = 0; index < controlCollection.Count; index++)
             {
-                action(controlCollection[iCount]);
+                action(controlCollection[index]);
             }
         }
         /// <summary>
@@ -44,9 +44,9 @@ namespace Rennonex
         {
             // End is exclusive and the index rises by step each pass. An index outside the
             // collection makes the indexer throw.
-            for (int iCount = start; iCount < end; iCount += step)
+            for (int index = start; index < end; index += step)
             {
-                action(controlCollection[iCount]);
+                action(controlCollection[index]);
             }
         }
 
@@ -64,9 +64,9 @@ namespace Rennonex
         {
             // The loop runs while end returns true for the current index. It stops on the first
             // false, so a predicate like i >= Count ends at once when start is below Count.
-            for (int iCount = start; end(iCount); iCount += step)
+            for (int index = start; end(index); index += step)
             {
-                action(controlCollection[iCount]);
+                action(controlCollection[index]);
             }
         }
 
