@@ -13,18 +13,18 @@ namespace Rennonex
         /// Scrolls down to a specified point in a Panel
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void ScrollDown(this Panel p, int pos)
+        public static void ScrollDown(this Panel panel, int pos)
         {
             // Setting Parent adds the 1-pixel marker to the panel's controls. Disposing it in the
             // using block removes it again.
-            Control c = new Control { Parent = p };
-            c.Height = 1;
+            Control marker = new Control { Parent = panel };
+            marker.Height = 1;
             // Top is in client coordinates, so the marker sits pos pixels below the visible bottom
             // edge. Scrolling it into view moves the view down by about pos.
-            c.Top = p.ClientSize.Height + pos;
-            using (c)
+            marker.Top = panel.ClientSize.Height + pos;
+            using (marker)
             {
-                p.ScrollControlIntoView(c);
+                panel.ScrollControlIntoView(marker);
             }
         }
 
@@ -32,17 +32,17 @@ namespace Rennonex
         /// Scrolls up to a specified point in a Panel
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void ScrollUp(this Panel p, int pos)
+        public static void ScrollUp(this Panel panel, int pos)
         {
-            Control c = new Control();
-            c.Parent = p;
-            c.Height = 1;
+            Control marker = new Control();
+            marker.Parent = panel;
+            marker.Height = 1;
             // A negative pos puts the marker above the visible area, which makes the panel scroll
             // upward by about that amount.
-            c.Top = pos;
-            using (c)
+            marker.Top = pos;
+            using (marker)
             {
-                p.ScrollControlIntoView(c);
+                panel.ScrollControlIntoView(marker);
             }
         }
         #endregion Methods 
