@@ -37,18 +37,18 @@ namespace Rennonex.Localization
     /// </summary>
     public class LanguageItem
     {
-        public LanguageItem(string countryCode)
+        public LanguageItem(string languageCode)
         {
-            CountryCode = countryCode;
+            LanguageCode = languageCode;
         }
 
-        public string CountryCode { get; }
+        public string LanguageCode { get; }
 
         public string DisplayName
         {
             get
             {
-                string name = new CultureInfo(CountryCode).NativeName;
+                string name = new CultureInfo(LanguageCode).NativeName;
                 return char.ToUpper(name[0]) + name.Substring(1);
             }
         }

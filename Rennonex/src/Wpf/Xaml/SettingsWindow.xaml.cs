@@ -204,9 +204,9 @@ namespace Rennonex.Wpf.Xaml
 
             // Usually equal already, because OnLanguageSelectionChanged stores the code as soon as
             // it is picked.
-            if (Settings.Instance.LanguageCode != ((LanguageItem) ComboBoxLanguages.SelectedItem).CountryCode)
+            if (Settings.Instance.LanguageCode != ((LanguageItem) ComboBoxLanguages.SelectedItem).LanguageCode)
             {
-                Settings.Instance.LanguageCode = ((LanguageItem) ComboBoxLanguages.SelectedItem).CountryCode;
+                Settings.Instance.LanguageCode = ((LanguageItem) ComboBoxLanguages.SelectedItem).LanguageCode;
                 Rennonex.Localization.Language.Instance.SetLanguage(Settings.Instance.LanguageCode);
                 needApplication = true;
             }
@@ -304,7 +304,7 @@ namespace Rennonex.Wpf.Xaml
             // SelectedItem is set after ItemsSource, so the item is in the list. A code not in the
             // list selects nothing.
             ComboBoxLanguages.ItemsSource = languages;
-            ComboBoxLanguages.SelectedItem = languages.SingleOrDefault(l => l.CountryCode == Settings.Instance.LanguageCode);
+            ComboBoxLanguages.SelectedItem = languages.SingleOrDefault(l => l.LanguageCode == Settings.Instance.LanguageCode);
         }
 
         private void BuildCrossButtonActionComboBox()
@@ -427,15 +427,15 @@ namespace Rennonex.Wpf.Xaml
             var selectedLanguage = (LanguageItem)((System.Windows.Controls.ComboBox)sender).SelectedItem;
 
             // no change, we don't need to do anything at this point
-            if (Settings.Instance.LanguageCode == selectedLanguage.CountryCode)
+            if (Settings.Instance.LanguageCode == selectedLanguage.LanguageCode)
             {
                 return;
             }
 
-            Settings.Instance.LanguageCode = selectedLanguage.CountryCode;
+            Settings.Instance.LanguageCode = selectedLanguage.LanguageCode;
             // Switches the language for the whole app at once. The LanguageChanged subscription
             // then also calls ApplyCurrentLocalization, so this window relocalizes twice.
-            Rennonex.Localization.Language.Instance.SetLanguage(selectedLanguage.CountryCode);
+            Rennonex.Localization.Language.Instance.SetLanguage(selectedLanguage.LanguageCode);
 
             ApplyCurrentLocalization();
         }
