@@ -121,7 +121,7 @@ public class BrowserWindow : Form
 		// Cancels the embedded new window so the link opens in the default browser, then the popup
 		// closes.
 		args.Cancel = true;
-		MainWindow.RunDefaultApp((string)args.Url, false, false);
+		MainWindow.RunDefaultApp(args.Url, false, false);
 		Close();
 	}
 

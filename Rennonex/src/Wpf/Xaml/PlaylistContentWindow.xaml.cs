@@ -35,7 +35,7 @@ namespace Rennonex.Wpf.Xaml
             DataContext = this;
             // The dialog works on a copy, so the caller's playlist is not changed. Download
             // overwrites the copy's items with the checked ones.
-            PlaylistInfo = (PlaylistInfo)playlistInfo.Copy();
+            PlaylistInfo = playlistInfo.Copy();
 
             // Set the title of the window to the title of the playlist.
             Title = playlistInfo.Title;
@@ -150,7 +150,7 @@ namespace Rennonex.Wpf.Xaml
         private void OnPlayClick(object sender, RoutedEventArgs e)
         {
             // Get video info from the video being played.
-            VideoInfo videoInfo = (sender as Button).DataContext is PlaylistContentItemViewModel pi ? (VideoInfo)pi.VideoInfo : null;
+            VideoInfo videoInfo = (sender as Button).DataContext is PlaylistContentItemViewModel pi ? pi.VideoInfo : null;
 
             // If the video info is null, return.
             if (videoInfo is null)
