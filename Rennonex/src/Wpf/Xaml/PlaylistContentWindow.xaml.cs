@@ -150,7 +150,7 @@ namespace Rennonex.Wpf.Xaml
         private void OnPlayClick(object sender, RoutedEventArgs e)
         {
             // Get video info from the video being played.
-            VideoInfo videoInfo = (sender as Button).DataContext is PlaylistContentItemViewModel pi ? pi.VideoInfo : null;
+            VideoInfo videoInfo = (sender as Button).DataContext is PlaylistContentItemViewModel item ? item.VideoInfo : null;
 
             // If the video info is null, return.
             if (videoInfo is null)
