@@ -83,18 +83,18 @@ namespace Rennonex
             // Encoding the text as UTF-8 makes the hash depend on the exact characters, including
             // the line breaks between the parts.
             byte[] bytes = new UTF8Encoding().GetBytes(text);
-            byte[] byteTextArray = provider.ComputeHash(bytes);
+            byte[] hashBytes = provider.ComputeHash(bytes);
 
 
             // Dashed form: 39 characters. Plain form: 32 lowercase hex characters. The same input
             // gives the same hex digits in both, so the two forms differ only in dashes and letter
             // case.
-            return webVersion ? GetHexStringWebVersion(byteTextArray) : GetHexStringOSVersion(byteTextArray);
+            return webVersion ? GetHexStringWebVersion(hashBytes) : GetHexStringOSVersion(hashBytes);
         }
 
 
         /// <summary>
-        /// This function converts a hash code byte array (byteTextArray) to (MD5)
+        /// This function converts a hash code byte array (hashBytes) to (MD5)
         /// hash code string (OS version when webVersion is false)
         /// </summary>
         /// <param name="bytes">Byte array to convert.</param>
@@ -156,7 +156,7 @@ namespace Rennonex
 
         
         /// <summary>
-        /// This function converts a hash code byte array (byteTextArray) to (MD5)
+        /// This function converts a hash code byte array (hashBytes) to (MD5)
         /// hash code string (Web version when webVersion is true)
         /// </summary>
         /// <param name="bytes">Byte array to convert.</param>
@@ -984,8 +984,8 @@ namespace Rennonex
                 var managementObject = (ManagementObject)enumerator.Current;
                 if (ipGateWay == string.Empty && (bool)managementObject["IPEnabled"] && managementObject["DefaultIPGateway"] != null)
                 {
-                    string[] inputValue = (string[])managementObject["DefaultIPGateway"];
-                    ipGateWay = string.Join(",", inputValue);
+                    string[] gateways = (string[])managementObject["DefaultIPGateway"];
+                    ipGateWay = string.Join(",", gateways);
                     break;
                 }
             }
