@@ -220,6 +220,13 @@ namespace Rennonex.Controls.TooltipEx
         #endregion
         #region Public methods
 
+        public ToolTipCore()
+        {
+            InitializeComponent();
+            _durationTimer = new System.Windows.Forms.Timer(components);
+            _durationTimer.Tick += OnDurationTimerTick;
+        }
+
         /// <summary>
         /// Shows tooltip with given content.
         /// </summary>
