@@ -141,14 +141,14 @@ namespace Rennonex.Common
 			return val;
 		}
 
-		public static string Truncate(this string source, int limitLenght)
+		public static string Truncate(this string source, int limitLength)
 		{
-			if (string.IsNullOrWhiteSpace(source) || limitLenght <= 0) return source;
+			if (string.IsNullOrWhiteSpace(source) || limitLength <= 0) return source;
 			// Trimming happens before measuring, and the "..." suffix makes the result up to
-			// limitLenght + 3 characters long.
+			// limitLength + 3 characters long.
 			source = source.Trim();
-			if (source.Length > limitLenght)
-				return source.Substring(0, limitLenght) + "...";
+			if (source.Length > limitLength)
+				return source.Substring(0, limitLength) + "...";
 			return source;
 		}
 
